@@ -1,0 +1,38 @@
+#region Preamble
+
+using FishNet;
+using FishNet.Connection;
+using FishNet.Object;
+using UnityEngine;
+
+#endregion
+
+namespace Game.Weapons.Projectile
+{
+    public class ProjectileCollisionScan : Projectile
+    {
+        protected override void OnTargetCollision(Collision collision, Enemy.IEnemy enemy)
+        {
+            if (InstanceFinder.IsClientStarted)
+            {
+                if (_enemy.GetNetworkObject().Owner == InstanceFinder.ClientManager.Connection)
+                {
+                    General.GeneralFunc.Instance.SpawnNumber(transform.position, _damage);
+                }
+            }
+
+            if (InstanceFinder.IsServerStarted)
+            {
+                NetworkObject owner = null;
+
+                if (enemy is NetworkBehaviour networkEnemy)
+                {
+                    owner = networkEnemy.NetworkObject;
+                }
+
+                var damageData = new DamageData(_damage, owner);
+                enemy.ApplyDamage(damageData);
+            }
+        }
+    }
+}

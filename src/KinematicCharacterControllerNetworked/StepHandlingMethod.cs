@@ -1,0 +1,9 @@
+namespace KinematicCharacterControllerNetworked
+{
+    public enum StepHandlingMethod
+    {
+        None,
+        Standard,
+        Extra
+    }
+}
