@@ -35,7 +35,7 @@ namespace Online.Boot
         [SerializeField] private KinematicCharacterMotorNetworked _motor;
         [SerializeField] private ExampleCharacterControllerNetworked _characterController;
         [SerializeField] private ExamplePlayerNetworked _examplePlayer;
-        [SerializeField] private Game.Enemy.Enemy _enemy;
+        [SerializeField] private global::Game.Enemy.Enemy _enemy;
         [SerializeField] private Player.AnimationHandler _animationHandler;
         [SerializeField] private NicknameView _nicknameView;
         [SerializeField] private SkinnedMeshRenderer _mainRenderer;

@@ -198,7 +198,7 @@ namespace Online.Boot
             {
                 InterfaceManager.Instance.InfoKill.Enable();
                 InterfaceManager.Instance.MainGame.Disable();
-                var en = enemyObject.GetComponent<Game.Enemy.Enemy>();
+                var en = enemyObject.GetComponent<global::Game.Enemy.Enemy>();
                 if (en != null)
                 {
                     string nick = "-1-";
@@ -245,12 +245,12 @@ namespace Online.Boot
             {
                 haveBeenDead = true;
                 
-                var weaponHandler = conn.FirstObject.GetComponentInChildren<Game.Enemy.WeaponHandler>();
+                var weaponHandler = conn.FirstObject.GetComponentInChildren<global::Game.Enemy.WeaponHandler>();
                 if (weaponHandler != null)
                 {
                     var parent = weaponHandler.Parent.transform;
                     
-                    var weapons = parent.GetComponentsInChildren<Game.Weapons.Weapon>(true);
+                    var weapons = parent.GetComponentsInChildren<global::Game.Weapons.Weapon>(true);
                     foreach (var weapon in weapons)
                     {
                         Despawn(weapon.gameObject, DespawnType.Destroy);

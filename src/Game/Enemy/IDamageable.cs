@@ -1,0 +1,7 @@
+namespace Game.Enemy
+{
+    public interface IDamageable
+    {
+        public void ApplyDamage(DamageData damageData);
+    }
+}

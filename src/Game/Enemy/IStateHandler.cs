@@ -1,0 +1,8 @@
+namespace Game.Enemy
+{
+    public interface IStateHandler
+    {
+        public bool CanMove { get; }
+        public bool CanAttack { get; }
+    }
+}

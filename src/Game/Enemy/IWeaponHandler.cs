@@ -1,0 +1,7 @@
+namespace Game.Enemy
+{
+    public interface IWeaponHandler
+    {
+        public void Respawn();
+    }
+}

@@ -1,0 +1,14 @@
+namespace Game.Loop
+{
+    /// <summary>
+    /// The room's game clock: starts the main timer and ends rounds and the game.
+    /// </summary>
+    public interface IGameLoopTimer
+    {
+        void StartTimer(float time);
+
+        void EndRound();
+
+        void EndGame();
+    }
+}

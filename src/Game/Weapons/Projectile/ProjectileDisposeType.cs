@@ -1,0 +1,8 @@
+namespace Game.Weapons.Projectile
+{
+    public enum ProjectileDisposeType
+    {
+        OnTargetCollision,
+        OnAnyCollision
+    }
+}

@@ -1,0 +1,14 @@
+namespace General.Interface
+{
+    /// <summary>
+    /// An object that subscribes to its events once and can unsubscribe again.
+    /// </summary>
+    public interface ISubscribable
+    {
+        bool IsSubscribed { get; set; }
+
+        void Subscribe();
+
+        void Unsubscribe();
+    }
+}

@@ -1,0 +1,10 @@
+namespace General
+{
+    public enum MatchMapType
+    {
+        None,
+        Terminal,
+        Building,
+        Trampolines
+    }
+}

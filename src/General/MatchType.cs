@@ -1,0 +1,11 @@
+namespace General
+{
+    public enum MatchType
+    {
+        None,
+        Free,
+        FlagCapture,
+        KingOfTheHill,
+        PointCapture
+    }
+}

@@ -1,0 +1,10 @@
+namespace General
+{
+    public enum TeamType
+    {
+        None,
+        Blue,
+        Red,
+        Neutral
+    }
+}

@@ -1,0 +1,174 @@
+using System;
+using FishNet.Managing;
+using FishNet.Object;
+using Game.Loop;
+using General;
+using General.Interface;
+using KinematicCharacterControllerNetworked.Examples;
+using MasterServerToolkit.MasterServer;
+using Online.Boot;
+using Stubs;
+using UnityEngine;
+using UnityEngine.UI;
+using static Start.UiBuilder;
+
+namespace Start
+{
+    /// <summary>
+    /// The "Room" scene as the Inspector set it: the network manager and room server, the game loop
+    /// with its maps, timer and player data, the map vote, the mode panels and the player spawner.
+    /// Objects are made in the order their Awake reads each other: the loop and its timer first.
+    /// </summary>
+    public static class RoomScene
+    {
+        /// <summary>
+        /// Registers the scene and the start's room commands, `aim` and `bot`.
+        /// </summary>
+        public static void Register()
+        {
+            Engine.RegisterScene("Room", Build);
+            Commands.Register("aim", Aim);
+            Commands.Register("bot", BotClient.Join);
+        }
+
+        public static void Build()
+        {
+            if (GeneralFunc.Instance != null)
+            {
+                Heroes.Fill(GeneralFunc.Instance.Hero);
+            }
+
+            BotClient.Clear();
+
+            var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
+            new GameObject("RoomServerManager").AddComponent<RoomServerManager>();
+
+            var loop = Networked("GameLoopManager").AddComponent<GameLoopManager>();
+            Networked("GameLoop_Timer").AddComponent<GameLoop_Timer>();
+            Networked("GameDataManager").AddComponent<GameDataManager>();
+
+            MapVote();
+            RoundView();
+            ModeKingOfTheHill();
+            ModePointCapture();
+
+            GameObject spawnerNode = Networked("PlayerSpawner");
+            spawnerNode.transform.SetParent(network.transform, false);
+            var spawner = Set(spawnerNode.AddComponent<PlayerSpawnerOnline>(),
+                ("_playerPrefab", PlayerPrefab.Build()),
+                ("_cameraPrefab", PlayerPrefab.SceneCamera()),
+                ("_addToDefaultScene", true));
+            Set(spawnerNode.AddComponent<PlayerSetup>(), ("_playerSpawnerOnline", spawner));
+
+            Set(loop, ("_mapList", Maps.Build()));
+        }
+
+        private static GameObject Networked(string name)
+        {
+            var node = new GameObject(name);
+            node.AddComponent<NetworkObject>();
+            return node;
+        }
+
+        private static T Panel<T>(string name, bool enabled = true) where T : Interface_Base
+        {
+            var canvas = Canvas(name, null, enabled);
+            return Set(canvas.gameObject.AddComponent<T>(), ("_canvas", canvas));
+        }
+
+        /// <summary>
+        /// The vote for the next map: one row per map of the mode, its votes and the time left.
+        /// </summary>
+        private static void MapVote()
+        {
+            var canvas = Canvas("MapVotePanel", null, true);
+            GameObject panel = canvas.gameObject;
+            panel.AddComponent<NetworkObject>();
+            Set(panel.AddComponent<MatchViewVoteManager>(), ("_canvas", canvas));
+
+            Text("MapVoteTitle", panel.transform, Say("Vote for the next map", "Голосование за следующую карту"));
+            var timer = Text("MapVoteTimer", panel.transform);
+
+            GameObject row = Prefab("MapVoteRow");
+            Set(row.AddComponent<MatchViewVoteInfo>(),
+                ("_image", Image("MapPicture", row.transform)),
+                ("_textName", Text("MapName", row.transform)),
+                ("_textCount", Text("MapVotes", row.transform)),
+                ("_imageOutline", Image("MapOutline", row.transform)),
+                ("_button", Button("VoteButton", row.transform, Say("Vote", "Голосовать"))));
+
+            Set(panel.AddComponent<MatchViewVoteCollector>(),
+                ("_parent", Node("MapVoteMaps", panel.transform).transform),
+                ("_prefab", row),
+                ("_textTimer", timer));
+        }
+
+        private static void RoundView()
+        {
+            var view = Panel<Interface_RoundView>("RoundViewPanel");
+            var result = Group("RoundResult", view.transform);
+            Set(view,
+                ("_canvasGroup", result),
+                ("_textBlueRounds", Text("BlueRounds", result.transform)),
+                ("_textRedRounds", Text("RedRounds", result.transform)),
+                ("_textWinner", Text("RoundWinner", result.transform)));
+        }
+
+        private static void ModeKingOfTheHill()
+        {
+            var mode = Panel<Interface_Mode_KingOfTheHill>("KingOfTheHillPanel");
+            Set(mode,
+                ("_imagePoint", Image("HillPoint", mode.transform)),
+                ("_imageProgress", Image("HillProgress", mode.transform)),
+                ("_textPlayersBlue", Text("HillPlayersBlue", mode.transform, "0")),
+                ("_textPlayersRed", Text("HillPlayersRed", mode.transform, "0")));
+        }
+
+        /// <summary>
+        /// One cell per point of the chain, from the blue base; a closed point shows its lock.
+        /// </summary>
+        private static void ModePointCapture()
+        {
+            var mode = Panel<Interface_Mode_CaptureThePoint>("PointCapturePanel");
+            var cells = new Interface_Mode_CaptureThePoint.PointCell[5];
+
+            for (int i = 0; i < cells.Length; i++)
+            {
+                var background = Image("Point" + (i + 1), mode.transform);
+                cells[i] = Set(new Interface_Mode_CaptureThePoint.PointCell(),
+                    ("_background", background),
+                    ("_progress", Image("Point" + (i + 1) + "Progress", background.transform)),
+                    ("_blocked", Text("Point" + (i + 1) + "Locked", background.transform, Say("locked", "закрыта")).gameObject));
+            }
+
+            Set(mode, ("_cells", cells));
+        }
+
+        /// <summary>
+        /// `aim NAME`: turns the local player's view (body yaw, camera pitch) onto the object NAME.
+        /// </summary>
+        private static void Aim(string[] args)
+        {
+            string name = args.Length > 0 ? args[0] : "";
+            Transform target = Array.Find(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == name);
+            ExamplePlayerNetworked player = Array.Find(UnityEngine.Object.FindObjectsOfType<ExamplePlayerNetworked>(), p => p.IsOwner);
+
+            if (target == null || player == null)
+            {
+                Console.WriteLine(target == null ? "error: nothing named " + name : "error: no player to aim with");
+                return;
+            }
+
+            var bootstrap = player.GetComponent<BootstrapPlayer>();
+            var eyes = (Transform)Inspector.Get(bootstrap, "_parentSetCamera");
+            var collider = target.GetComponent<Collider>();
+            Vector3 look = (collider != null ? collider.bounds.center : target.position) - eyes.position;
+
+            float yaw = MathF.Atan2(look.x, look.z) * 180f / MathF.PI;
+            float pitch = -MathF.Atan2(look.y, MathF.Sqrt(look.x * look.x + look.z * look.z)) * 180f / MathF.PI;
+            player.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
+            eyes.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+            Engine.Step(1);
+        }
+    }
+}

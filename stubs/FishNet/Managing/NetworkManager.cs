@@ -1,0 +1,28 @@
+// Stand-in for FishNet's NetworkManager (FishNet.Managing), for the game's code only.
+using FishNet.Managing.Client;
+using FishNet.Managing.Scened;
+using FishNet.Managing.Server;
+using FishNet.Managing.Timing;
+using Stubs;
+using UnityEngine;
+
+namespace FishNet.Managing
+{
+    /// <summary>The room scene's network component; the managers it hands out are the process-wide ones of NetSim.</summary>
+    public class NetworkManager : MonoBehaviour
+    {
+        public ServerManager ServerManager => NetSim.Server;
+        public ClientManager ClientManager => NetSim.Client;
+        public TimeManager TimeManager => NetSim.Time;
+        public SceneManager SceneManager => NetSim.Scenes;
+        public bool IsServerStarted => InstanceFinder.IsServerStarted;
+        public bool IsClientStarted => InstanceFinder.IsClientStarted;
+
+        public void LogWarning(string value) => Debug.LogWarning(value);
+    }
+
+    public static class NetworkManagerExtensions
+    {
+        public static void LogWarning(string value) => Debug.LogWarning(value);
+    }
+}

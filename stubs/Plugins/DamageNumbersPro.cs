@@ -1,0 +1,22 @@
+// Stand-in for DamageNumbersPro's DamageNumber, for the game's code only.
+using UnityEngine;
+
+namespace DamageNumbersPro
+{
+    /// <summary>A floating number; Spawn is called on the prefab.</summary>
+    public class DamageNumber : MonoBehaviour
+    {
+        public float number;
+        public float lifetime = 1f;
+
+        /// <summary>A live copy of this prefab at the position, holding the number; it is destroyed after its lifetime.</summary>
+        public DamageNumber Spawn(Vector3 newPosition, float newNumber)
+        {
+            DamageNumber copy = Instantiate(this, newPosition, Quaternion.identity);
+            copy.number = newNumber;
+            Debug.Log($"Damage number {newNumber} at {newPosition} ({name})");
+            Destroy(copy.gameObject, lifetime);
+            return copy;
+        }
+    }
+}
