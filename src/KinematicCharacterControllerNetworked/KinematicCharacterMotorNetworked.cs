@@ -107,12 +107,12 @@ namespace KinematicCharacterControllerNetworked
         {
             nearest = new RaycastHit();
             bool found = false;
-            int count = Physics.RaycastNonAlloc(new Ray(origin, direction), _hits, distance, -1);
+            int count = Physics.RaycastNonAlloc(new Ray(origin, direction), _hits, distance, -1, QueryTriggerInteraction.Ignore);
 
             for (int i = 0; i < count; i++)
             {
                 Collider other = _hits[i].collider;
-                if (other.isTrigger || other.transform.root == transform.root)
+                if (other.transform.root == transform.root)
                     continue;
 
                 if (!found || _hits[i].distance < nearest.distance)

@@ -58,7 +58,9 @@ namespace Start
                 MatchOption(new MatchMapInfo(), MatchMapType.Trampolines, "Trampolines", "Трамплины"),
             }));
 
-            Set(generalFunc, ("_constants", Constants(types, maps)), ("_hero", Heroes()));
+            // The heroes, with their weapon prefabs, are added by the room scene (Heroes.Fill).
+            var heroes = Set(new GeneralFunc.HeroInfo(), ("_configs", new List<HeroConfig>()));
+            Set(generalFunc, ("_constants", Constants(types, maps)), ("_hero", heroes));
             Set(pool, ("_poolSizeMax", 100), ("_isPoolHaveMaxSize", true));
 
             Transform parent = root.transform;
@@ -86,7 +88,7 @@ namespace Start
                 ("PlayerHover", playerHover), ("InfoKill", infoKill), ("MobileInput", mobileInput), ("Quit", quit),
                 ("PlayerRank", playerRank), ("MatchTypes", types), ("MatchMaps", maps));
 
-            Set(matchmaker, ("_sceneBoot", "Client"), ("_sceneOfflineGame", ""), ("_interfaceManager", manager));
+            Set(matchmaker, ("_sceneBoot", "Client"), ("_interfaceManager", manager));
         }
 
         private static T MatchOption<T>(T info, object type, string en, string ru) where T : MatchInfo
@@ -120,7 +122,7 @@ namespace Start
                 ("_layerRaycastFirstTeam", (LayerMask)LayerMask.NameToLayer("FirstTeam")),
                 ("_layerRaycastSecondTeam", (LayerMask)LayerMask.NameToLayer("SecondTeam")),
                 ("_searchEnemyLayer", (LayerMask)LayerMask.GetMask("FirstTeam", "SecondTeam")),
-                ("_timeDelaySpawnPlayer", 3f),
+                ("_timeDelaySpawnPlayer", 6f),
                 ("_colorRedTeam", new Color(0.9f, 0.25f, 0.2f)),
                 ("_colorBlueTeam", new Color(0.2f, 0.45f, 0.95f)),
                 ("_colorDead", new Color(0.35f, 0.35f, 0.35f)),
@@ -128,14 +130,6 @@ namespace Start
                 ("_enemyIcon", Sprite("EnemyIcon")),
                 ("_effects", effects),
                 ("_sprites", sprites));
-        }
-
-        /// <summary>
-        /// The heroes' list; the heroes themselves, with their weapon prefabs, come with the room.
-        /// </summary>
-        private static GeneralFunc.HeroInfo Heroes()
-        {
-            return Set(new GeneralFunc.HeroInfo(), ("_configs", new List<HeroConfig>()));
         }
 
         private static T Panel<T>(string name, Transform parent, bool enabled) where T : Interface_Base
@@ -205,6 +199,10 @@ namespace Start
                 ("_textName", Text("Name", option.transform)),
                 ("_imageOutline", Image("Outline", option.transform)));
 
+            var nameField = Field("RoomNameField", panel);
+            GameObject modes = Node("Modes", panel);
+            GameObject maps = Node("Maps", panel);
+
             // Player counts 6, 8, ... 16: Init gives the i-th button (3 + i) * 2.
             var counts = new Button[6];
             for (int i = 0; i < counts.Length; i++)
@@ -215,9 +213,9 @@ namespace Start
             }
 
             Set(createMatch,
-                ("_inputFieldNameRoom", Field("RoomNameField", panel)),
-                ("_parentMatchType", Node("Modes", panel).transform),
-                ("_parentMatchMap", Node("Maps", panel).transform),
+                ("_inputFieldNameRoom", nameField),
+                ("_parentMatchType", modes.transform),
+                ("_parentMatchMap", maps.transform),
                 ("_buttonsCountPlayer", counts),
                 ("_buttonCreateMatch", Button("CreateMatchButton", panel, Say("Create", "Создать"))),
                 ("_prefabMatchType", option));
@@ -238,7 +236,7 @@ namespace Start
         {
             var faild = Panel<Interface_Faild>("FaildPanel", parent, false);
             Text("FaildText", faild.transform, Say("Connection failed", "Ошибка подключения"));
-            Button("FaildCloseButton", faild.transform, "OK", () => InterfaceManager.Instance.Faild.Disable());
+            Button("FaildCloseButton", faild.transform, "OK", faild.Disable);
             return faild;
         }
 
@@ -262,12 +260,11 @@ namespace Start
             red.gameObject.AddComponent<HoverScaleEffect>();
             Set(Part(choseTeam, "_buttonTeam"), ("_blue", blue), ("_red", red));
 
-            // The counts sit on the team buttons.
             Set(choseTeam,
-                ("_textCountPlayersLeft", Text("BlueCount", blue.transform)),
-                ("_textCountPlayersLeftName", Text("BlueCountWord", blue.transform)),
-                ("_textCountPlayersRight", Text("RedCount", red.transform)),
-                ("_textCountPlayersRightName", Text("RedCountWord", red.transform)));
+                ("_textCountPlayersLeft", Text("BlueCount", panel)),
+                ("_textCountPlayersLeftName", Text("BlueCountWord", panel)),
+                ("_textCountPlayersRight", Text("RedCount", panel)),
+                ("_textCountPlayersRightName", Text("RedCountWord", panel)));
             return choseTeam;
         }
 
@@ -302,14 +299,13 @@ namespace Start
                 ("_textName", Text("HeroName", info.transform)),
                 ("_textDescription", Text("HeroDescription", info.transform)),
                 ("_imageIconShort", Image("HeroIcon", info.transform)));
+            // The chosen team lives here; the panel sets it.
             Part(character, "Info");
 
             var buttonGo = Button("GoButton", panel, Say("Go!", "В бой!"));
-            var buttonBack = Button("CharacterBackButton", panel, Say("Back", "Назад"), () =>
-            {
-                InterfaceManager.Instance.Character.Disable();
-                InterfaceManager.Instance.ChoseTeam.Enable();
-            });
+            // The game gives this button no action; it stays hidden.
+            var buttonBack = Button("CharacterBackButton", panel, Say("Back", "Назад"));
+            buttonBack.gameObject.SetActive(false);
             return Set(character, ("_buttonGo", buttonGo), ("_buttonBack", buttonBack.gameObject));
         }
 
@@ -407,6 +403,7 @@ namespace Start
         private static ChatManager Chat(Transform parent)
         {
             var chat = Add<ChatManager>("Chat", parent);
+            var chatButton = Button("ChatButton", chat.transform, Say("Chat", "Чат"));
             GameObject chatPanel = Node("ChatPanel", chat.transform);
 
             GameObject message = Prefab("ChatMessage");
@@ -414,7 +411,7 @@ namespace Start
 
             return Set(chat,
                 ("chatPanel", chatPanel),
-                ("chatButton", Button("ChatButton", chat.transform, Say("Chat", "Чат"))),
+                ("chatButton", chatButton),
                 ("MessageContainer", Node("ChatMessages", chatPanel.transform).transform),
                 ("messageInput", Field("ChatField", chatPanel.transform)),
                 ("sendButton", Button("SendButton", chatPanel.transform, Say("Send", "Отправить"))),
@@ -463,7 +460,7 @@ namespace Start
                 ("_healthContainer", health),
                 ("_healthText", Text("HoverHealthText", health.transform)),
                 ("_healthBar", Image("HoverHealthBar", health.transform)));
-            return Set(hover, ("_panel", info), ("_showDelay", 0.5f));
+            return Set(hover, ("_panel", info));
         }
 
         private static Interface_InfoKill InfoKillPanel(Transform parent)
@@ -517,8 +514,7 @@ namespace Start
                 ("_progressBar", bars), ("_currentXPText", xp), ("_nextXPText", nextXp),
                 ("_PanelInGame", inGame),
                 ("_addXPText", Text("RankAddedXP", inGame.transform)),
-                ("_rankIcons", rankIcons),
-                ("_progressAnimationDuration", 0.5f));
+                ("_rankIcons", rankIcons));
         }
     }
 }

@@ -97,7 +97,7 @@ namespace Start
             {
                 for (int x = -1; x <= 1; x++)
                 {
-                    var position = new Vector3(x * 4f, 0.57f, middle + side * row * 4f);
+                    var position = new Vector3(x * 3f, 0.57f, middle + side * row * 4f);
                     points.Add(Node("Spawn" + (points.Count + 1), area, position).transform);
                 }
             }
@@ -162,7 +162,7 @@ namespace Start
             GameObject node = Node(name, parent, position);
             var point = node.AddComponent<CapturePoint>();
 
-            var trigger = Box("Trigger", node.transform, new Vector3(0f, 2f, 0f), new Vector3(6f, 4f, 6f), 0, true);
+            var trigger = Box("Trigger", node.transform, new Vector3(0f, 2f, 0f), new Vector3(8f, 4f, 8f), 0, true);
             var paw = Renderer<MeshRenderer>("Paw", node.transform, new Material("Paw"));
             paw.gameObject.AddComponent<Rotater>().rotationSpeed = 45f;
             Transform particles = Node("Particles", node.transform).transform;

@@ -11,7 +11,6 @@ using Online.Boot;
 using Online.Player;
 using Stubs;
 using UnityEngine;
-using UnityEngine.UI;
 using static Start.Parts;
 using static Start.UiBuilder;
 

@@ -11,7 +11,17 @@ namespace Start
     {
         public static void Main(string[] args)
         {
+            Boot(args);
+            Stubs.Commands.Run(Console.In);
+        }
+
+        /// <summary>
+        /// Everything the start does before reading commands; the tests boot the game through it too.
+        /// </summary>
+        public static void Boot(string[] args)
+        {
             YG.YG2.lang = "en";
+            Stubs.Settings.NoMaster = false;
 
             for (int i = 0; i < args.Length; i++)
             {
@@ -28,9 +38,9 @@ namespace Start
             Stubs.Engine.RegisterScene("Client", ClientScene.Build);
             RoomScene.Register();
 
+            // As in Unity, the scene is there once the next frame has run.
             SceneManager.LoadScene("Client");
-
-            Stubs.Commands.Run(Console.In);
+            Stubs.Engine.Step(1);
         }
     }
 }

@@ -9,7 +9,6 @@ using MasterServerToolkit.MasterServer;
 using Online.Boot;
 using Stubs;
 using UnityEngine;
-using UnityEngine.UI;
 using static Start.UiBuilder;
 
 namespace Start
@@ -39,6 +38,11 @@ namespace Start
             }
 
             BotClient.Clear();
+
+            // The project's layer collision matrix: a team's projectiles (put on its layer) pass
+            // through that team's players and through each other.
+            Physics.IgnoreLayerCollision(12, 12);
+            Physics.IgnoreLayerCollision(13, 13);
 
             var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
             new GameObject("RoomServerManager").AddComponent<RoomServerManager>();
@@ -70,9 +74,9 @@ namespace Start
             return node;
         }
 
-        private static T Panel<T>(string name, bool enabled = true) where T : Interface_Base
+        private static T Panel<T>(string name) where T : Interface_Base
         {
-            var canvas = Canvas(name, null, enabled);
+            var canvas = Canvas(name, null, true);
             return Set(canvas.gameObject.AddComponent<T>(), ("_canvas", canvas));
         }
 
@@ -89,13 +93,15 @@ namespace Start
             Text("MapVoteTitle", panel.transform, Say("Vote for the next map", "Голосование за следующую карту"));
             var timer = Text("MapVoteTimer", panel.transform);
 
+            // The map's name is the vote button's label.
             GameObject row = Prefab("MapVoteRow");
+            var button = Button("VoteButton", row.transform, null);
             Set(row.AddComponent<MatchViewVoteInfo>(),
-                ("_image", Image("MapPicture", row.transform)),
-                ("_textName", Text("MapName", row.transform)),
-                ("_textCount", Text("MapVotes", row.transform)),
+                ("_button", button),
+                ("_image", Image("MapPicture", button.transform)),
+                ("_textName", Text("MapName", button.transform)),
                 ("_imageOutline", Image("MapOutline", row.transform)),
-                ("_button", Button("VoteButton", row.transform, Say("Vote", "Голосовать"))));
+                ("_textCount", Text("MapVotes", row.transform)));
 
             Set(panel.AddComponent<MatchViewVoteCollector>(),
                 ("_parent", Node("MapVoteMaps", panel.transform).transform),

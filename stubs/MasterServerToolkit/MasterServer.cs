@@ -4,6 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using FishNet;
+using FishNet.Connection;
+using FishNet.Transporting;
 using MasterServerToolkit.Networking;
 using MasterServerToolkit.Utils;
 using UnityEngine;
@@ -90,14 +92,21 @@ namespace MasterServerToolkit.MasterServer
             var manager = InstanceFinder.NetworkManager;
             if (manager != null)
             {
+                manager.ServerManager.OnRemoteConnectionState += CountPlayer;
                 manager.ServerManager.StartConnection();
                 manager.ClientManager.StartConnection();
             }
-            Joined.OnlinePlayers++;
             Debug.Log($"Master: joined room \"{Joined.Name}\" ({Joined.OnlinePlayers}/{Joined.MaxPlayers})");
         }
 
-        /// <summary>Stops the local client and the server, lowers the count (an empty room is unlisted), loads "Client".</summary>
+        /// <summary>The room counts every client that joins or leaves its server: the local player and the simulated ones.</summary>
+        private static void CountPlayer(NetworkConnection conn, RemoteConnectionStateArgs args)
+        {
+            if (Joined != null)
+                Joined.OnlinePlayers += args.ConnectionState == RemoteConnectionState.Started ? 1 : -1;
+        }
+
+        /// <summary>Stops the local client and the server (the count drops with them; an empty room is unlisted), loads "Client".</summary>
         internal static void Leave()
         {
             if (Joined == null) return;
@@ -107,7 +116,7 @@ namespace MasterServerToolkit.MasterServer
                 manager.ClientManager.StopConnection();
                 manager.ServerManager.StopConnection(true);
             }
-            if (--Joined.OnlinePlayers <= 0) Rooms.Remove(Joined);
+            if (Joined.OnlinePlayers <= 0) Rooms.Remove(Joined);
             Debug.Log($"Master: left room \"{Joined.Name}\"");
             Joined = null;
             SceneManager.LoadScene("Client");

@@ -56,7 +56,7 @@ namespace FishNet.Managing.Server
         public void Despawn(NetworkObject nob, DespawnType? despawnType = null) => Despawn(nob.gameObject, despawnType);
 
         internal void RaiseRemoteConnectionState(NetworkConnection conn, RemoteConnectionState state) =>
-            Engine.Run(1, () => OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(state, conn.ClientId)));
+            Engine.Run(1, () => OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(state)));
 
         private bool CanChangeObjects(string action, GameObject go)
         {

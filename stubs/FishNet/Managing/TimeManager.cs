@@ -21,6 +21,5 @@ namespace FishNet.Managing.Timing
     public struct PreciseTick
     {
         public uint Tick;
-        public double PercentAsDouble;
     }
 }

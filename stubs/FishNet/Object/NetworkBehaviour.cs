@@ -2,8 +2,6 @@
 using System;
 using FishNet.Connection;
 using FishNet.Managing;
-using FishNet.Managing.Client;
-using FishNet.Managing.Server;
 using FishNet.Managing.Timing;
 using Stubs;
 using UnityEngine;
@@ -29,10 +27,7 @@ namespace FishNet.Object
         }
 
         public NetworkManager NetworkManager => InstanceFinder.NetworkManager;
-        public ServerManager ServerManager => NetSim.Server;
-        public ClientManager ClientManager => NetSim.Client;
         public TimeManager TimeManager => NetSim.Time;
-        public NetworkConnection LocalConnection => NetSim.Client.Connection;
 
         public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
         public bool IsServerInitialized => IsSpawned;
@@ -41,8 +36,6 @@ namespace FishNet.Object
         public bool IsClientStarted => IsSpawned;
         public bool IsOwner => NetSim.Client.Connection.IsValid && Owner == NetSim.Client.Connection;
         public NetworkConnection Owner => NetworkObject != null ? NetworkObject.Owner : NetSim.Empty;
-        public int OwnerId => Owner.ClientId;
-        public int ObjectId => NetworkObject != null ? NetworkObject.ObjectId : -1;
 
         public bool GetIsNetworked() => NetworkObject != null;
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's SceneManager and Scene (UnityEngine.SceneManagement), for the game's code only.
-// Scenes are built by the builders registered with Stubs.Engine.RegisterScene. LoadScene inside a frame
-// takes effect at the end of that frame; outside a frame (the start, typed commands, tests) at once.
+// Scenes are built by the builders registered with Stubs.Engine.RegisterScene. LoadScene takes effect at
+// the end of the current frame, or of the next one when called outside a frame (the start, typed commands).
 using System;
 using System.Collections.Generic;
 using Stubs;
@@ -29,7 +29,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName)
         {
             _pending.Add(new AsyncOperation { scene = sceneName });
-            if (!Engine.inFrame) Process();
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)

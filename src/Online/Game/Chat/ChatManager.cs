@@ -59,6 +59,7 @@ namespace Online.Game.Chat
         {
             if (!string.IsNullOrEmpty(messageInput.text))
             {
+                RpcSendMessage(messageInput.text, General.Interface.InterfaceManager.Instance.Setting.GetNickname());
                 messageInput.text = "";
                 messageInput.Select();
                 messageInput.ActivateInputField();

@@ -10,7 +10,6 @@ namespace FishNet.Object.Synchronizing
         public event SyncTimerChanged OnChange;
 
         public float Remaining { get; private set; }
-        public float Duration { get; private set; }
 
         public void StartTimer(float remaining, bool sendRemainingOnStop = true)
         {
@@ -18,7 +17,6 @@ namespace FishNet.Object.Synchronizing
                 return;
             if (Remaining > 0f)
                 StopTimer(sendRemainingOnStop);
-            Duration = remaining;
             Remaining = remaining;
             Raise(SyncTimerOperation.Start, -1f, remaining);
         }
