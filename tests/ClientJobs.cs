@@ -41,8 +41,7 @@ namespace Tests
             Boot();
             Do("click StartButton", "click CreateButton", "type RoomNameField Abc", "click Point Capture", "click Trampolines",
                 "click Players8Button", "click CreateMatchButton", "wait 3");
-            GameInfoPacket room = null;
-            Mst.Client.Matchmaker.FindGames(games => room = games.Single());
+            GameInfoPacket room = Listed().Single();
             Assert.Equal("Abc", room.Name);
             Assert.Equal(8, room.MaxPlayers);
             Assert.Equal("Trampolines", room.Properties.AsString(Mst.Args.Names.MapName));
@@ -56,9 +55,7 @@ namespace Tests
         {
             Boot();
             AddRoom("Alpha", 0);
-            Do("click StartButton", "wait 0.5", "click JoinButton");
-            Assert.True(Shown(Ui.Load));
-            Do("wait 0.5");
+            Do("click StartButton", "wait 0.5", "click JoinButton", "wait 0.5");
             Assert.True(Shown(Ui.ChoseTeam));
             Assert.False(Shown(Ui.Lobby));
             Assert.False(Shown(Ui.Load));

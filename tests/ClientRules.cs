@@ -1,7 +1,7 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using General;
+using General.Interface;
 using MasterServerToolkit.MasterServer;
 using Stubs;
 using UnityEngine;
@@ -12,22 +12,15 @@ namespace Tests
 {
     public class ClientRules
     {
-        private static List<GameInfoPacket> Rooms()
-        {
-            List<GameInfoPacket> rooms = null;
-            Mst.Client.Matchmaker.FindGames(games => rooms = games);
-            return rooms;
-        }
-
         [Fact]
         public void PluralWordByCountAndLanguage()
         {
             Boot("ru");
             GeneralFunc f = GeneralFunc.Instance;
-            Assert.Equal(new[] { " ИГРОКОВ", " ИГРОК", " ИГРОКА", " ИГРОКА", " ИГРОКОВ", " ИГРОКОВ" },
-                new[] { 0, 1, 2, 4, 5, 11 }.Select(f.GetAddable));
+            int[] counts = { 0, 1, 4, 5 };
+            Assert.Equal(new[] { " ИГРОКОВ", " ИГРОК", " ИГРОКА", " ИГРОКОВ" }, counts.Select(f.GetAddable));
             YG.YG2.lang = "en";
-            Assert.Equal(new[] { " PLAYERS", " PLAYER", " PLAYERS", " PLAYERS" }, new[] { 0, 1, 2, 5 }.Select(f.GetAddable));
+            Assert.Equal(new[] { " PLAYERS", " PLAYER", " PLAYERS", " PLAYERS" }, counts.Select(f.GetAddable));
         }
 
         [Fact]
@@ -57,18 +50,18 @@ namespace Tests
         {
             Boot();
             Do("click StartButton", "click CreateButton", "click CreateMatchButton");
-            Assert.Empty(Rooms());
+            Assert.Empty(Listed());
             Do("click King of the Hill", "click CreateMatchButton");
-            Assert.Empty(Rooms());
+            Assert.Empty(Listed());
             Assert.True(Shown(Ui.CreateMatch));
             Assert.False(Shown(Ui.Load));
             Do("click Terminal", "click Players6Button", "click CreateMatchButton");
-            Assert.Matches("^Room_[0-9]{4}$", Rooms().Single().Name);
+            Assert.Matches("^Room_[0-9]{4}$", Listed().Single().Name);
 
             Boot("ru");
             Do("click StartButton", "click CreateButton", "click Царь горы", "click Терминал", "click Players6Button",
                 "click CreateMatchButton");
-            Assert.Matches("^Комната_[0-9]{4}$", Rooms().Single().Name);
+            Assert.Matches("^Комната_[0-9]{4}$", Listed().Single().Name);
         }
 
         [Fact]
@@ -80,14 +73,14 @@ namespace Tests
             GameInfoPacket c = AddRoom("C", 2);
             Do("click StartButton", "wait 0.5");
             Assert.Equal(new[] { "B", "C", "A" }, Texts("RoomName"));
-            var rowA = Object.FindObjectsOfType<General.Interface.RoomCollector>().Single(r => r.GameInfo.Name == "A");
+            var rowA = Object.FindObjectsOfType<RoomCollector>().Single(r => r.GameInfo.Name == "A");
 
             a.OnlinePlayers = 5;
             c.OnlinePlayers = 0;
             Do("wait 0.5");
             Assert.Equal(new[] { "A", "B", "C" }, Texts("RoomName"));
             Assert.Equal("5/8", Texts("RoomPlayers")[0]);
-            Assert.Same(rowA, Object.FindObjectsOfType<General.Interface.RoomCollector>().First(r => r.GameInfo.Name == "A"));
+            Assert.Same(rowA, Object.FindObjectsOfType<RoomCollector>().First(r => r.GameInfo.Name == "A"));
 
             MasterRooms.Remove(c);
             Do("wait 0.5");

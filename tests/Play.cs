@@ -8,11 +8,11 @@ using System.Text.RegularExpressions;
 using FishNet.Managing.Timing;
 using Game.Enemy;
 using Game.Weapons.Shooting;
+using Game.Weapons.Shooting.Raycast;
 using General.Interface;
 using MasterServerToolkit.MasterServer;
 using Stubs;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,9 +26,6 @@ namespace Tests
     {
         private static readonly StringWriter _log = new StringWriter();
 
-        /// <summary>Everything printed since the last boot (Debug.Log and command output).</summary>
-        public static string Log => _log.ToString();
-
         public static InterfaceManager Ui => InterfaceManager.Instance;
 
         /// <summary>Boots through the start, on a fresh save file unless the last one is kept (a restart).</summary>
@@ -39,6 +36,7 @@ namespace Tests
             Engine.Reset();
             if (!restart)
             {
+                File.Delete(YG.YG2.SavePath);
                 YG.YG2.SavePath = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid() + ".json");
             }
             Start.Program.Boot(noMaster ? new[] { "--lang", lang, "--no-master" } : new[] { "--lang", lang });
@@ -64,6 +62,13 @@ namespace Tests
         public static string[] Texts(string name) =>
             Regex.Matches(Show(), "^ *" + Regex.Escape(name) + ": (.*?)\\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
 
+        /// <summary>A timer text (mm:ss) in seconds.</summary>
+        public static float Seconds(string name)
+        {
+            string[] t = Texts(name).Single().Split(':');
+            return int.Parse(t[0]) * 60 + int.Parse(t[1]);
+        }
+
         /// <summary>Start, create a room of that mode and map (six players) and wait until it is joined.</summary>
         public static void JoinRoom(string mode = "King of the Hill", string map = "Terminal") =>
             Do("click StartButton", "click CreateButton", "click " + mode, "click " + map, "click Players6Button",
@@ -73,7 +78,7 @@ namespace Tests
         public static void EnterRoom(string mode = "King of the Hill", string hero = "Pyro")
         {
             JoinRoom(mode);
-            Do("click BlueButton", "click " + hero, "click GoButton", "wait 4");
+            Do("click BlueButton", "click " + hero, "click GoButton", "wait 5");
         }
 
         /// <summary>The local player's body.</summary>
@@ -101,7 +106,7 @@ namespace Tests
         /// <summary>The bot's client fires its weapon in hand at the target with the damage it sends.</summary>
         public static void BotShoots(Enemy bot, Enemy target, int damage)
         {
-            var gun = bot.GetComponentInChildren<WeaponShooting>();
+            var gun = bot.GetComponentsInChildren<RaycastGun>(true).First(w => w.GetType() == typeof(RaycastGun));
             Vector3 from = bot.transform.position + Vector3.up * 1.1f;
             Vector3 to = target.GetComponent<Collider>().bounds.center;
             MethodInfo fire = typeof(WeaponShooting).GetMethod("Server_Attack", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -113,10 +118,20 @@ namespace Tests
         public static void WalkTo(string name)
         {
             Do("aim " + name);
-            Vector3 to = UnityEngine.Object.FindObjectsOfType<Transform>().First(t => t.name == name).position - Me.transform.position;
+            Vector3 to = UnityEngine.Object.FindObjectsOfType<Transform>().First(t => t.name == name && !(t is RectTransform)).position - Me.transform.position;
             to.y = 0f;
             float speed = Ui.Character.Hero.CurrentHeroConfig.MaxStableMoveSpeed;
             Do(string.Format(CultureInfo.InvariantCulture, "move 0 1 {0:0.00}", to.magnitude / speed));
+        }
+
+        /// <summary>Blue holds the hill for two rounds.</summary>
+        public static void WinKingOfTheHill()
+        {
+            for (int round = 1; round <= 2; round++)
+            {
+                WalkTo("Hill");
+                Do("wait 25.5", round == 1 ? "wait 10.5" : "wait 5.5");
+            }
         }
 
         /// <summary>Presses or releases a key or mouse button and keeps it so across commands.</summary>
@@ -126,18 +141,17 @@ namespace Tests
             Engine.Step(1);
         }
 
-        /// <summary>Clicks the button named so in the row that shows the text (rows share their names).</summary>
-        public static void ClickRow(string text, string button)
-        {
-            Button target = UnityEngine.Object.FindObjectsOfType<Button>().Single(b => b.name == button
-                && b.transform.parent.GetComponentsInChildren<Text>().Any(t => t.text == text));
-            target.onClick.Invoke();
-            Engine.Step(1);
-        }
-
         /// <summary>The master's room list (the stand-in keeps it internal).</summary>
         public static List<GameInfoPacket> MasterRooms =>
             (List<GameInfoPacket>)typeof(Mst).GetField("Rooms", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        /// <summary>The rooms the master lists to a client.</summary>
+        public static List<GameInfoPacket> Listed()
+        {
+            List<GameInfoPacket> rooms = null;
+            Mst.Client.Matchmaker.FindGames(games => rooms = games);
+            return rooms;
+        }
 
         /// <summary>A room another player opened on the master.</summary>
         public static GameInfoPacket AddRoom(string name, int players, string map = "Terminal", string mode = "KingOfTheHill")

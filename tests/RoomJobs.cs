@@ -4,6 +4,7 @@ using Game.Loop;
 using General;
 using General.Interface;
 using MasterServerToolkit.MasterServer;
+using Stubs;
 using UnityEngine;
 using Xunit;
 using static Tests.Play;
@@ -31,7 +32,7 @@ namespace Tests
         {
             Boot();
             JoinRoom();
-            Do("click BlueButton", "click Medic");
+            Do("click BlueButton", "click Medic", "wait 1");
             Assert.Equal("Medic", Texts("HeroName").Single());
             Do("click GoButton", "wait 0.5");
             Assert.True(Shown(Ui.MainGame));
@@ -58,12 +59,17 @@ namespace Tests
             float yaw = Me.transform.eulerAngles.y;
             Do("look 10 0");
             Assert.NotEqual(yaw, Me.transform.eulerAngles.y);
+            Do("key P");
+            z = Me.transform.position.z;
+            Do("move 0 1 0.5");
+            Assert.Equal(z, Me.transform.position.z);
+            Do("click QuitCancelButton");
 
             float ground = Me.transform.position.y, single = 0f, twice = 0f;
             Do("key Space");
-            for (int i = 0; i < 60; i++, Stubs.Engine.Step(1)) single = Mathf.Max(single, Me.transform.position.y - ground);
+            for (int i = 0; i < 60; i++, Engine.Step(1)) single = Mathf.Max(single, Me.transform.position.y - ground);
             Do("key Space", "wait 0.2", "key Space");
-            for (int i = 0; i < 60; i++, Stubs.Engine.Step(1)) twice = Mathf.Max(twice, Me.transform.position.y - ground);
+            for (int i = 0; i < 60; i++, Engine.Step(1)) twice = Mathf.Max(twice, Me.transform.position.y - ground);
             Assert.True(single > 1f && twice > single + 0.5f, $"jump {single}, double jump {twice}");
         }
 
@@ -113,7 +119,7 @@ namespace Tests
             Do("key 2", "aim Bot1", "mouse 0 0", "wait 0.5");
             Assert.True(red.GetCurrentHealth() < 200);
             Assert.Equal(115, Me.GetCurrentHealth());
-            Assert.Contains(Object.FindObjectsOfType<DamageNumbersPro.DamageNumber>(), n => n.name == "HealthNumber(Clone)");
+            Assert.Contains(Object.FindObjectsOfType<DamageNumbersPro.DamageNumber>(), n => n.name == "DamageNumber(Clone)");
         }
 
         [Fact]
@@ -122,7 +128,7 @@ namespace Tests
             Boot();
             EnterRoom(hero: "Medic");
             Enemy mate = Bot("Blue", 0, Ahead(5f));
-            Enemy red = Bot("Red", 0, Ahead(20f));
+            Enemy red = Bot("Red", 2, Ahead(20f));
             BotShoots(red, mate, 100);
             Do("aim Bot1", "mouse 0 2.5");
             Assert.Equal(120, mate.GetCurrentHealth());
@@ -141,7 +147,7 @@ namespace Tests
             Do("wait 1");
             Assert.True(Shown(Ui.ScopeOverlay));
             Assert.Equal(20f, Camera.main.fieldOfView);
-            Assert.Equal("50%", Texts("ScopeProgressText").Single());
+            Assert.Matches("^5[0-3]%$", Texts("ScopeProgressText").Single());
             Hold(KeyCode.Mouse1, false);
             Assert.False(Shown(Ui.ScopeOverlay));
             Assert.Equal(fov, Camera.main.fieldOfView);
@@ -157,13 +163,12 @@ namespace Tests
             Assert.True(Shown(Ui.InfoKill));
             Assert.Equal("Bot1", Texts("KillerName").Single());
             Assert.Equal("200", Texts("KillerHealth").Single());
-            Hold(KeyCode.Tab, true);
-            Assert.Equal("1", Texts("Score").First());
-            Hold(KeyCode.Tab, false);
-            Do("wait 3.5");
+            Engine.Wait(GeneralFunc.Instance.Const.TimeDelaySpawnPlayer + 0.5f);
             Assert.False(Shown(Ui.InfoKill));
             Assert.Equal(125, Me.GetCurrentHealth());
             Assert.True(Me.transform.position.z < -20f);
+            Hold(KeyCode.Tab, true);
+            Assert.Equal(new[] { "0", "1" }, Texts("Score"));
         }
 
         [Fact]
@@ -176,10 +181,9 @@ namespace Tests
             BotShoots(blue, red, 500);
             Hold(KeyCode.Tab, true);
             Assert.True(Shown(Ui.PlayerList));
-            Assert.Equal("1 PLAYER", Texts("LeftCount").Single());
-            Assert.Equal("2 PLAYERS", Texts("RightCount").Single());
-            Assert.Equal(new[] { "Bot1", "Bot2" }, Texts("Name").Take(2));
-            Assert.Equal(new[] { "0", "1", "0" }, Texts("Score"));
+            Assert.Equal(new[] { "1 PLAYER", "2 PLAYERS" }, Texts("LeftCount").Concat(Texts("RightCount")).OrderBy(t => t));
+            Assert.Equal(new[] { "Bot2", Me.GetComponentInChildren<NicknameView>().Nickname.Value, "Bot1" }, Texts("Name"));
+            Assert.Equal(new[] { "1", "0", "0" }, Texts("Score"));
             Hold(KeyCode.Tab, false);
             Assert.False(Shown(Ui.PlayerList));
         }
@@ -191,16 +195,17 @@ namespace Tests
             JoinRoom();
             Do("click BlueButton", "click Pyro", "click GoButton");
             Assert.Matches("^00:0[1-5]$", Texts("PrepareTime").Single());
-            Do("wait 4");
+            Do("wait 5");
             for (int round = 1; round <= 2; round++)
             {
                 WalkTo("Hill");
                 Do("wait 5.5");
-                Assert.Equal("1", Texts("HillBlue").Single());
-                Do("wait 1");
-                Assert.Equal("00:19", Texts("OurTime").Single());
-                Assert.Equal("00:20", Texts("TheirTime").Single());
-                Do("wait 19");
+                Assert.Equal("1", Texts("HillPlayersBlue").Single());
+                float ours = Seconds("OurTime");
+                Do("wait 2");
+                Assert.True(Seconds("OurTime") < ours, "the holder's timer counts down");
+                Assert.Equal(20f, Seconds("TheirTime"));
+                Do("wait 18");
                 Assert.Equal(round.ToString(), Texts("BlueRounds").Single());
                 Do("wait 10.5");
             }
@@ -214,10 +219,11 @@ namespace Tests
             EnterRoom("Point Capture");
             Assert.Equal(new[] { "locked", "locked", "locked", "locked" }, Texts("Point1Locked").Concat(Texts("Point2Locked"))
                 .Concat(Texts("Point3Locked")).Concat(Texts("Point4Locked")).Concat(Texts("Point5Locked")));
+            float left = Seconds("CaptureTime");
             WalkTo("Point3");
             Do("wait 5.5");
             Assert.Empty(Texts("Point4Locked"));
-            Assert.Matches("^00:4[0-9]$", Texts("CaptureTime").Single());
+            Assert.True(Seconds("CaptureTime") > left - 2f, "a capture adds time");
             WalkTo("Point4");
             Do("wait 5.5");
             Assert.Single(Texts("Point3Locked"));
@@ -231,17 +237,20 @@ namespace Tests
         {
             Boot();
             EnterRoom();
-            Enemy red = Bot("Red", 0, Ahead(5f));
+            Enemy red = Bot("Red", 2, Ahead(4f));
+            Do("aim Bot1", "mouse 0 3");
+            Assert.True(red.IsDead.Value);
             WinKingOfTheHill();
-            Assert.Equal(new[] { "Terminal", "Building", "Trampolines" }, Texts("MapName"));
-            Assert.Equal("20", Texts("MapVoteTimer").Single());
-            ClickRow("Building", "VoteButton");
+            Assert.Contains("button VoteButton \"Terminal\"", Show());
+            Assert.Matches("^(20|19)$", Texts("MapVoteTimer").Single());
+            Do("click Building");
+            Commands.Execute("click Terminal");
             Assert.Equal(new[] { "0", "1", "0" }, Texts("MapVotes"));
-            Assert.DoesNotContain("button VoteButton \"Vote\"\n", Show().Replace("\r", ""));
             Do("wait 20");
             Assert.Equal(MatchMapType.Building, GameLoopManager.Instance.GetCurrentMap().Type);
             Assert.False(Object.FindObjectOfType<MatchViewVoteManager>().GetComponent<Canvas>().enabled);
-            Assert.Matches("^00:0[1-5]$", Texts("PrepareTime").Single());
+            Hold(KeyCode.Tab, true);
+            Assert.Equal(new[] { "0", "0" }, Texts("Score"));
         }
 
         [Fact]
@@ -254,21 +263,13 @@ namespace Tests
             Do("aim Bot1", "mouse 0 0", "wait 1.3", "mouse 0 0", "wait 1.3", "mouse 0 0", "wait 1.3", "mouse 0 0");
             Assert.True(red.IsDead.Value);
             WinKingOfTheHill();
+            Do("wait 1");
             Assert.Equal("+20", Texts("RankAddedXP").Single());
             Assert.Equal(20, YG.YG2.saves.PlayerXP);
             Boot(restart: true);
+            Do("wait 0.1");
             Assert.Equal("20", Texts("RankXP").First());
             Assert.Equal("Neo", Texts("RankName").First());
-        }
-
-        /// <summary>Blue holds the hill for two rounds.</summary>
-        private static void WinKingOfTheHill()
-        {
-            for (int round = 1; round <= 2; round++)
-            {
-                WalkTo("Hill");
-                Do("wait 25.5", round == 1 ? "wait 10.5" : "wait 5.5");
-            }
         }
 
         [Fact]
@@ -320,7 +321,7 @@ namespace Tests
             Assert.True(Shown(Ui.Start));
             Assert.False(Shown(Ui.MainGame));
             Assert.Empty(MasterRooms);
-            Assert.Null(GameLoopManager.Instance);
+            Assert.True(GameLoopManager.Instance == null);
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace Start
     /// <summary>
     /// The "Room" scene as the Inspector set it: the network manager and room server, the game loop
     /// with its maps, timer and player data, the map vote, the mode panels and the player spawner.
-    /// Objects are made in the order their Awake reads each other: the loop and its timer first.
+    /// Objects are made in the order their Awake reads each other: the loop, its maps and its timer first.
     /// </summary>
     public static class RoomScene
     {
@@ -48,6 +48,10 @@ namespace Start
             new GameObject("RoomServerManager").AddComponent<RoomServerManager>();
 
             var loop = Networked("GameLoopManager").AddComponent<GameLoopManager>();
+
+            // The maps come before the timer, so a mode's tick updates the HUD before the timer's own
+            // Update in a frame, as the tick's message would arrive before it over the network.
+            Set(loop, ("_mapList", Maps.Build()));
             Networked("GameLoop_Timer").AddComponent<GameLoop_Timer>();
             Networked("GameDataManager").AddComponent<GameDataManager>();
 
@@ -63,8 +67,6 @@ namespace Start
                 ("_cameraPrefab", PlayerPrefab.SceneCamera()),
                 ("_addToDefaultScene", true));
             Set(spawnerNode.AddComponent<PlayerSetup>(), ("_playerSpawnerOnline", spawner));
-
-            Set(loop, ("_mapList", Maps.Build()));
         }
 
         private static GameObject Networked(string name)
@@ -156,7 +158,8 @@ namespace Start
         private static void Aim(string[] args)
         {
             string name = args.Length > 0 ? args[0] : "";
-            Transform target = Array.Find(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == name);
+            // Objects of the world only: the HUD has cells named like the capture points.
+            Transform target = Array.Find(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == name && !(t is RectTransform));
             ExamplePlayerNetworked player = Array.Find(UnityEngine.Object.FindObjectsOfType<ExamplePlayerNetworked>(), p => p.IsOwner);
 
             if (target == null || player == null)

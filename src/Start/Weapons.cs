@@ -58,7 +58,8 @@ namespace Start
         public static Weapon HealingOrbLauncher()
         {
             var orb = Projectile<ProjectileCollisionScan_Healing>("HealingOrb", 15f);
-            Set(orb, ("_healing", 15));
+            // The orb flies in an arc: set on the prefab, as Initialize reads it before OnInitialize.
+            Set(orb, ("_healing", 15), ("_useArcTrajectory", true));
 
             var launcher = Shooter<ProjectileWeapon_Healing>("HealingOrbLauncher", new Vector2Int(20, 31), 0.6f);
             return Set(launcher,

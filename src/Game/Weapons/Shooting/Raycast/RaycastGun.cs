@@ -181,6 +181,12 @@ namespace Game.Weapons.Shooting.Raycast
             if (enemy == null || enemy.GetTeam() == _characterInfo.Value.TeamType)
                 return;
 
+            // Only the owner's client gives the weapon its player; the server finds it above the weapon.
+            if (_enemy == null)
+            {
+                _enemy = transform.root.GetComponentInChildren<IEnemy>();
+            }
+
             NetworkObject shooter = _enemy.GetNetworkObject();
             enemy.ApplyDamage(new DamageData(damage, shooter));
             Target_SpawnNumber(Owner, hit.point, damage);
