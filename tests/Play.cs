@@ -134,13 +134,6 @@ namespace Tests
             }
         }
 
-        /// <summary>Presses or releases a key or mouse button and keeps it so across commands.</summary>
-        public static void Hold(KeyCode key, bool down)
-        {
-            typeof(Input).GetMethod(down ? "Press" : "Release", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { key });
-            Engine.Step(1);
-        }
-
         /// <summary>The master's room list (the stand-in keeps it internal).</summary>
         public static List<GameInfoPacket> MasterRooms =>
             (List<GameInfoPacket>)typeof(Mst).GetField("Rooms", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

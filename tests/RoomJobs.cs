@@ -143,12 +143,11 @@ namespace Tests
             Boot();
             EnterRoom(hero: "Sniper");
             float fov = Camera.main.fieldOfView;
-            Hold(KeyCode.Mouse1, true);
-            Do("wait 1");
+            Do("mouse 1 1");
             Assert.True(Shown(Ui.ScopeOverlay));
             Assert.Equal(20f, Camera.main.fieldOfView);
             Assert.Matches("^5[0-3]%$", Texts("ScopeProgressText").Single());
-            Hold(KeyCode.Mouse1, false);
+            Do("wait 0.1");
             Assert.False(Shown(Ui.ScopeOverlay));
             Assert.Equal(fov, Camera.main.fieldOfView);
         }
@@ -167,7 +166,7 @@ namespace Tests
             Assert.False(Shown(Ui.InfoKill));
             Assert.Equal(125, Me.GetCurrentHealth());
             Assert.True(Me.transform.position.z < -20f);
-            Hold(KeyCode.Tab, true);
+            Do("hold Tab 0.1");
             Assert.Equal(new[] { "0", "1" }, Texts("Score"));
         }
 
@@ -179,12 +178,12 @@ namespace Tests
             Enemy red = Bot("Red", 0, Ahead(5f));
             Enemy blue = Bot("Blue", 2, Ahead(1f));
             BotShoots(blue, red, 500);
-            Hold(KeyCode.Tab, true);
+            Do("hold Tab 0.1");
             Assert.True(Shown(Ui.PlayerList));
             Assert.Equal(new[] { "1 PLAYER", "2 PLAYERS" }, Texts("LeftCount").Concat(Texts("RightCount")).OrderBy(t => t));
             Assert.Equal(new[] { "Bot2", Me.GetComponentInChildren<NicknameView>().Nickname.Value, "Bot1" }, Texts("Name"));
             Assert.Equal(new[] { "1", "0", "0" }, Texts("Score"));
-            Hold(KeyCode.Tab, false);
+            Do("wait 0.1");
             Assert.False(Shown(Ui.PlayerList));
         }
 
@@ -249,7 +248,7 @@ namespace Tests
             Do("wait 20");
             Assert.Equal(MatchMapType.Building, GameLoopManager.Instance.GetCurrentMap().Type);
             Assert.False(Object.FindObjectOfType<MatchViewVoteManager>().GetComponent<Canvas>().enabled);
-            Hold(KeyCode.Tab, true);
+            Do("hold Tab 0.1");
             Assert.Equal(new[] { "0", "0" }, Texts("Score"));
         }
 

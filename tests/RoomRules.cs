@@ -61,12 +61,10 @@ namespace Tests
             Enemy b = Bot("Red", 0, Ahead(6f) + Right(2f));
             Do("aim Bot1", "mouse 0 0");
             Assert.Equal(160, a.GetCurrentHealth());
-            Hold(KeyCode.Mouse1, true);
-            Do("wait 2.1", "mouse 0 0");
-            Assert.Equal(10, a.GetCurrentHealth());
-            Do("aim Bot2", "wait 2.2", "mouse 0 0");
-            Hold(KeyCode.Mouse1, false);
-            Assert.InRange(200 - b.GetCurrentHealth(), 90, 110);
+            Do("wait 1", "mouse 1 1", "mouse 0 0");
+            Assert.InRange(160 - a.GetCurrentHealth(), 90, 110);
+            Do("aim Bot2", "mouse 1 2.1", "mouse 0 0");
+            Assert.Equal(50, b.GetCurrentHealth());
         }
 
         [Fact]

@@ -15,6 +15,7 @@ namespace Stubs
     public static class Commands
     {
         private static readonly Dictionary<string, Action<string[]>> _registered = new Dictionary<string, Action<string[]>>();
+        private static readonly List<KeyCode> _held = new List<KeyCode>();
 
 #pragma warning disable CA2255
         [ModuleInitializer]
@@ -24,7 +25,7 @@ namespace Stubs
             Engine.OnFrameStart += Input.FrameStart;
             Engine.OnPhysics += ParticleSystem.Step;
             Engine.OnPhysics += Physics.Step;
-            Engine.OnReset += () => { Input.Reset(); ParticleSystem.Reset(); Physics.Reset(); Cursor.Reset(); UnityEngine.Random.Reset(); };
+            Engine.OnReset += () => { _held.Clear(); Input.Reset(); ParticleSystem.Reset(); Physics.Reset(); Cursor.Reset(); UnityEngine.Random.Reset(); };
         }
 
         // The handler gets the words after the command's name.
@@ -47,6 +48,7 @@ namespace Stubs
             string[] args = words.Skip(1).ToArray();
             try
             {
+                if (cmd != "show" && cmd != "hold" && cmd != "mouse") ReleaseHeld();
                 if (_registered.TryGetValue(cmd, out Action<string[]> handler)) { handler(args); return true; }
                 switch (cmd)
                 {
@@ -70,7 +72,7 @@ namespace Stubs
                         InUi(() => slider.value = value);
                         Engine.Step(1);
                         break;
-                    case "key": Hold(Key(Arg(args, 0)), 0f); break;
+                    case "key": Hold(Key(Arg(args, 0)), 0f); ReleaseHeld(); break;
                     case "hold": Hold(Key(Arg(args, 0)), Num(args, 1)); break;
                     case "mouse": Hold(KeyCode.Mouse0 + (int)Num(args, 0), Num(args, 1)); break;
                     case "move":
@@ -92,12 +94,20 @@ namespace Stubs
             return true;
         }
 
-        // Down in the first frame, held for the given time, up in the frame after.
+        // Down in the first frame and held for the given time; it stays down through `show` and another
+        // `hold` or `mouse` (the Tab list, firing while scoped), and is up in the first frame of the next command.
         private static void Hold(KeyCode key, float seconds)
         {
             Input.Press(key);
+            _held.Add(key);
             Engine.Step(Math.Max(1, (int)Math.Round(seconds / Time.deltaTime)));
-            Input.Release(key);
+        }
+
+        private static void ReleaseHeld()
+        {
+            if (_held.Count == 0) return;
+            foreach (KeyCode key in _held) Input.Release(key);
+            _held.Clear();
             Engine.Step(1);
         }
 
