@@ -43,6 +43,12 @@ namespace Tests
             Assert.Matches("^Player[0-9]{4}$", Texts("NicknameText").Single());
             Assert.Single(Object.FindObjectsOfType<PlayerViewCollector>());
             Assert.Single(Object.FindObjectsOfType<PlayerInfoTabCollector>());
+
+            for (int i = 0; i < 5; i++)
+            {
+                Bot("Blue", 0);
+            }
+            Assert.Equal(6, Bodies.Select(b => b.transform.position).Distinct().Count());
         }
 
         [Fact]

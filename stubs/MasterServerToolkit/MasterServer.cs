@@ -115,6 +115,7 @@ namespace MasterServerToolkit.MasterServer
             {
                 manager.ClientManager.StopConnection();
                 manager.ServerManager.StopConnection(true);
+                manager.ServerManager.OnRemoteConnectionState -= CountPlayer;
             }
             if (Joined.OnlinePlayers <= 0) Rooms.Remove(Joined);
             Debug.Log($"Master: left room \"{Joined.Name}\"");

@@ -43,7 +43,7 @@ namespace Game.Loop
                         Vector3 spawnPosition = shuffledPoints[i].position + Vector3.up;
                         Vector3 overlapCubeSize = Vector3.one;
                         bool hasEnemy = Physics.OverlapBox(spawnPosition, overlapCubeSize / 2, Quaternion.identity,
-                            LayerMask.GetMask("Enemy")).Length > 0;
+                            GeneralFunc.Instance.Const.SearchEnemyLayer).Length > 0;
 
                         if (!hasEnemy)
                         {
