@@ -133,7 +133,8 @@ namespace Tests
         {
             Boot();
             EnterRoom(hero: "Medic");
-            Enemy mate = Bot("Blue", 0, Ahead(5f));
+            Vector3 near = Ahead(5f);
+            Enemy mate = Bot("Blue", 0, near);
             Enemy red = Bot("Red", 2, Ahead(20f));
             BotShoots(red, mate, 100);
             Do("aim Bot1", "mouse 0 2.5");
@@ -141,6 +142,17 @@ namespace Tests
             mate.transform.position = Ahead(20f);
             Do("aim Bot1", "mouse 0 2.5");
             Assert.Equal(120, mate.GetCurrentHealth());
+
+            Transform cover = Object.FindObjectsOfType<Transform>().Where(t => t.name == "Cover")
+                .OrderBy(t => Vector3.Distance(t.position, Me.transform.position)).First();
+            Vector3 behind = cover.position - Me.transform.position;
+            behind.y = 0f;
+            mate.transform.position = Me.transform.position + behind + behind.normalized * 2f;
+            Do("aim Bot1", "mouse 0 2.5");
+            Assert.Equal(120, mate.GetCurrentHealth());
+            mate.transform.position = near;
+            Do("aim Bot1", "mouse 0 2.5");
+            Assert.True(mate.GetCurrentHealth() > 120);
         }
 
         [Fact]

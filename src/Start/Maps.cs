@@ -78,7 +78,8 @@ namespace Start
         }
 
         /// <summary>
-        /// A team's base at one end (side -1 blue, +1 red): its area, its gate and its spawn points.
+        /// A team's base at one end (side -1 blue, +1 red): its area, its gate, a pillar to take cover
+        /// behind and its spawn points.
         /// </summary>
         private static LocationCollector.LocationSpawnPoint Base(TeamType team, float side, Transform parent, float arena, out Door door)
         {
@@ -89,6 +90,7 @@ namespace Start
             Set(trigger.gameObject.AddComponent<TriggerPlaceBase>(), ("_teamType", team));
 
             var gate = Box("Gate", area, new Vector3(0f, 3f, side * arena), new Vector3(HalfWidth * 2f, 6f, 1f), WallLayer);
+            Box("Cover", area, new Vector3(9f, 1.5f, middle), new Vector3(2f, 3f, 2f), WallLayer);
             door = Set(gate.gameObject.AddComponent<Door>(), ("_collider", gate));
 
             // Feet on the floor: the player's origin stands 0.57 above it.

@@ -48,7 +48,7 @@ namespace Stubs
             string[] args = words.Skip(1).ToArray();
             try
             {
-                if (cmd != "show" && cmd != "hold" && cmd != "mouse") ReleaseHeld();
+                if (cmd != "show" && cmd != "hold" && cmd != "mouse" && cmd != "move" && cmd != "look") ReleaseHeld();
                 if (_registered.TryGetValue(cmd, out Action<string[]> handler)) { handler(args); return true; }
                 switch (cmd)
                 {
@@ -94,8 +94,9 @@ namespace Stubs
             return true;
         }
 
-        // Down in the first frame and held for the given time; it stays down through `show` and another
-        // `hold` or `mouse` (the Tab list, firing while scoped), and is up in the first frame of the next command.
+        // Down in the first frame and held for the given time; it stays down through `show`, `move`, `look` and
+        // another `hold` or `mouse` (the Tab list, firing while scoped or moving), and is up in the first frame
+        // of the next other command.
         private static void Hold(KeyCode key, float seconds)
         {
             Input.Press(key);
