@@ -7,6 +7,7 @@ using General;
 using General.Interface;
 using KinematicCharacterControllerNetworked;
 using KinematicCharacterControllerNetworked.Examples;
+using LorvoTo;
 using Online.Boot;
 using Online.Player;
 using Stubs;
@@ -46,6 +47,7 @@ namespace Start
             var input = prefab.AddComponent<InputHandler>();
             var state = prefab.AddComponent<StateHandler>();
             var animator = prefab.AddComponent<Animator>();
+            prefab.AddComponent<Character_Controller>();
             var networkAnimator = Set(prefab.AddComponent<NetworkAnimator>(), ("_animator", animator));
             var animation = Set(prefab.AddComponent<AnimationHandler>(), ("_animator", networkAnimator));
 
