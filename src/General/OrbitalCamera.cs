@@ -26,24 +26,18 @@ namespace General
         }
 
         /// <summary>
-        /// Enabled with a camera point of the map, or with no target, the camera stands at that point (the first
-        /// one when there is no target); with any other target it circles it. Disabled, it stays where it is.
+        /// Enabled with a camera point of the map, the camera stands at that point; with any other target it
+        /// circles it. Disabled, it stays where it is.
         /// </summary>
         public void SetOrbital(bool enable, Transform target)
         {
-            _isOrbital = enable;
+            _isOrbital = enable && Array.IndexOf(GetCameraPoints(), target) < 0;
             _target = target;
 
-            if (!enable)
-                return;
-
-            if (target == null || IsCameraPoint(target))
-            {
-                StandAtPoint(target);
-                return;
-            }
-
-            _angle = target.eulerAngles.y;
+            if (_isOrbital)
+                _angle = target.eulerAngles.y;
+            else if (enable)
+                StandAt(target);
         }
 
         private void LateUpdate()
@@ -51,48 +45,31 @@ namespace General
             if (!_isOrbital)
                 return;
 
-            // The target is gone (the killer left or respawned).
+            // The target is gone (the killer left or respawned): the camera stands at the map's first point.
             if (_target == null)
             {
-                SetOrbital(true, null);
+                _isOrbital = false;
+                Transform[] points = GetCameraPoints();
+                if (points.Length > 0)
+                    StandAt(points[0]);
+
                 return;
             }
-
-            if (IsCameraPoint(_target))
-                return;
 
             _angle += _speed * Time.deltaTime;
             transform.position = _target.position + Quaternion.Euler(0f, _angle, 0f) * new Vector3(0f, _height, -_distance);
             transform.LookAt(_target.position);
         }
 
-        private void StandAtPoint(Transform point)
+        private void StandAt(Transform point)
         {
-            if (point == null)
-            {
-                Transform[] points = GetCameraPoints();
-                if (points.Length == 0)
-                    return;
-
-                point = points[0];
-            }
-
-            _target = point;
             transform.SetPositionAndRotation(point.position, point.rotation);
-        }
-
-        private bool IsCameraPoint(Transform target)
-        {
-            return Array.IndexOf(GetCameraPoints(), target) >= 0;
         }
 
         private Transform[] GetCameraPoints()
         {
-            var map = GameLoopManager.Instance?.GetCurrentMap();
-            if (map == null || map.Location == null || map.Location.CameraPoints == null)
-                return Array.Empty<Transform>();
-
-            return map.Location.CameraPoints;
+            var map = GameLoopManager.Instance.GetCurrentMap();
+            return map == null ? Array.Empty<Transform>() : map.Location.CameraPoints;
         }
     }
 }

@@ -60,8 +60,8 @@ namespace Start
 
             // The heroes, with their weapon prefabs, are added by the room scene (Heroes.Fill).
             var heroes = Set(new GeneralFunc.HeroInfo(), ("_configs", new List<HeroConfig>()));
-            Set(generalFunc, ("_constants", Constants(types, maps)), ("_hero", heroes));
-            Set(pool, ("_poolSizeMax", 100), ("_isPoolHaveMaxSize", true));
+            Set(generalFunc, ("_constants", Constants(maps)), ("_hero", heroes));
+            Set(pool, ("_poolSizeMax", 100));
 
             Transform parent = root.transform;
             var start = StartPanel(parent, out Transform rankOnStart);
@@ -96,12 +96,12 @@ namespace Start
             return Set(info, ("_type", type), ("_nameEn", en), ("_nameRu", ru), ("_sprite", Sprite(en)));
         }
 
-        private static GeneralFunc.Constants Constants(MatchTypeInfos types, MatchMapInfos maps)
+        private static GeneralFunc.Constants Constants(MatchMapInfos maps)
         {
             var damageNumber = Engine.Prefab("DamageNumber").AddComponent<DamageNumber>();
             var healthNumber = Engine.Prefab("HealthNumber").AddComponent<DamageNumber>();
 
-            var burning = Set(new EffectData(), ("_damagePerTick", 5), ("_tickInterval", 0.5f), ("_duration", 3f));
+            var burning = Set(new EffectData(), ("_damagePerTick", 5), ("_tickInterval", 0.5f));
             var effects = new List<GeneralFunc.Constants.EffectDataList>
             {
                 Set(new GeneralFunc.Constants.EffectDataList(), ("_effectType", EffectType.Burning), ("_effectData", burning)),
@@ -116,9 +116,7 @@ namespace Start
             return Set(new GeneralFunc.Constants(),
                 ("_damageNumberPrefab", damageNumber),
                 ("_healthNumberPrefab", healthNumber),
-                ("_matchTypes", types),
                 ("_matchMaps", maps),
-                ("_wallLayer", (LayerMask)LayerMask.GetMask("Wall")),
                 ("_layerRaycastFirstTeam", (LayerMask)LayerMask.NameToLayer("FirstTeam")),
                 ("_layerRaycastSecondTeam", (LayerMask)LayerMask.NameToLayer("SecondTeam")),
                 ("_searchEnemyLayer", (LayerMask)LayerMask.GetMask("FirstTeam", "SecondTeam")),
@@ -130,12 +128,6 @@ namespace Start
                 ("_enemyIcon", Sprite("EnemyIcon")),
                 ("_effects", effects),
                 ("_sprites", sprites));
-        }
-
-        private static T Panel<T>(string name, Transform parent, bool enabled) where T : Interface_Base
-        {
-            var canvas = Canvas(name, parent, enabled);
-            return Set(canvas.gameObject.AddComponent<T>(), ("_canvas", canvas));
         }
 
         private static Interface_Start StartPanel(Transform parent, out Transform rank)
@@ -294,7 +286,6 @@ namespace Start
                 ("_prefab", preview),
                 ("_heroCollectorManager", heroes.AddComponent<HeroCollectorManager>()),
                 ("_top", top.transform),
-                ("_bottom", Node("Bottom", panel).transform),
                 ("_canvasGroup", info),
                 ("_textName", Text("HeroName", info.transform)),
                 ("_textDescription", Text("HeroDescription", info.transform)),
@@ -302,11 +293,7 @@ namespace Start
             // The chosen team lives here; the panel sets it.
             Part(character, "Info");
 
-            var buttonGo = Button("GoButton", panel, Say("Go!", "В бой!"));
-            // The game gives this button no action; it stays hidden.
-            var buttonBack = Button("CharacterBackButton", panel, Say("Back", "Назад"));
-            buttonBack.gameObject.SetActive(false);
-            return Set(character, ("_buttonGo", buttonGo), ("_buttonBack", buttonBack.gameObject));
+            return Set(character, ("_buttonGo", Button("GoButton", panel, Say("Go!", "В бой!"))));
         }
 
         private static Interface_MainGame MainGamePanel(Transform parent, out PlayerViewManager playerView)

@@ -41,7 +41,7 @@ namespace Start
         /// </summary>
         private static GameLoopManager.MapList Map(MatchMapType type, MatchType mode, float arena)
         {
-            GameObject map = Node(type + " (" + mode + ")", null);
+            GameObject map = Parts.Node(type + " (" + mode + ")", null);
             map.SetActive(false);
             Transform root = map.transform;
             float end = arena + BaseDepth;
@@ -83,7 +83,7 @@ namespace Start
         /// </summary>
         private static LocationCollector.LocationSpawnPoint Base(TeamType team, float side, Transform parent, float arena, out Door door)
         {
-            Transform area = Node(team + "Base", parent).transform;
+            Transform area = Parts.Node(team + "Base", parent).transform;
             float middle = side * (arena + BaseDepth / 2f);
 
             var trigger = Box("BaseArea", area, new Vector3(0f, 2f, middle), new Vector3(HalfWidth * 2f, 4f, BaseDepth), 0, true);
@@ -116,7 +116,7 @@ namespace Start
 
         private static KingOfTheHillManager KingOfTheHill(Transform parent)
         {
-            GameObject node = Node("KingOfTheHill", parent);
+            GameObject node = Parts.Node("KingOfTheHill", parent);
             node.AddComponent<NetworkObject>();
             var manager = node.AddComponent<KingOfTheHillManager>();
 
@@ -133,7 +133,7 @@ namespace Start
         /// </summary>
         private static MultiCaptureManager PointCapture(Transform parent, float arena)
         {
-            GameObject node = Node("PointCapture", parent);
+            GameObject node = Parts.Node("PointCapture", parent);
             node.AddComponent<NetworkObject>();
             var manager = node.AddComponent<MultiCaptureManager>();
             float step = arena * 0.4f;
@@ -149,7 +149,6 @@ namespace Start
                 ("_timeWaitBtwRound", 5f),
                 ("_countRound", 2),
                 ("_timeToEnd", 40f),
-                ("_timeToAddWhenPointCaptured", 10f),
                 ("_blueTeamPoints", new[] { points[0], points[1] }),
                 ("_centerPoint", points[2]),
                 ("_yellowTeamPoints", new[] { points[3], points[4] }));
@@ -167,13 +166,12 @@ namespace Start
             var trigger = Box("Trigger", node.transform, new Vector3(0f, 2f, 0f), new Vector3(8f, 4f, 8f), 0, true);
             var paw = Renderer<MeshRenderer>("Paw", node.transform, new Material("Paw"));
             paw.gameObject.AddComponent<Rotater>().rotationSpeed = 45f;
-            Transform particles = Node("Particles", node.transform).transform;
+            Transform particles = Parts.Node("Particles", node.transform).transform;
 
             return Set(point,
                 ("_paw", paw),
                 ("_bluePawColor", new Color(0.2f, 0.45f, 0.95f)),
                 ("_yellowPawColor", new Color(0.95f, 0.8f, 0.2f)),
-                ("_defaultPawColor", Color.white),
                 ("_blueParticles", new BlueParticles
                 {
                     capture = Particles("BlueCapture", particles),

@@ -39,7 +39,7 @@ namespace Start
             capsule.height = 2f;
             capsule.center = new Vector3(0f, 0.43f, 0f);
 
-            var system = prefab.AddComponent<KinematicCharacterSystemNetworked>();
+            prefab.AddComponent<KinematicCharacterSystemNetworked>();
             var motor = Set(prefab.AddComponent<KinematicCharacterMotorNetworked>(), ("_capsule", capsule));
             var controller = Set(prefab.AddComponent<ExampleCharacterControllerNetworked>(), ("_motor", motor));
             var examplePlayer = Set(prefab.AddComponent<ExamplePlayerNetworked>(), ("_character", controller));
@@ -64,14 +64,11 @@ namespace Start
             Transform weapons = Node("Weapons", eyes, new Vector3(0.3f, -0.3f, 0.4f)).transform;
             var weaponHandler = Set(prefab.AddComponent<WeaponHandler>(), ("Parent", weapons));
             Set(Part(weaponHandler, "_armIKHelper"),
-                ("_pointLeftArm", Node("LeftHandTarget", arms.transform).transform),
-                ("_pointRightArm", Node("RightHandTarget", arms.transform).transform),
+                ("_pointLeftArm", Parts.Node("LeftHandTarget", arms.transform).transform),
+                ("_pointRightArm", Parts.Node("RightHandTarget", arms.transform).transform),
                 ("_rootBone", arms.transform));
 
-            Transform effects = Node("Effects", root, new Vector3(0f, 0.5f, 0f)).transform;
-            var effectHandler = Set(prefab.AddComponent<EffectHandler>(),
-                ("_particleParent", effects),
-                ("_particleFire", Particles("Fire", effects)));
+            var effectHandler = Set(prefab.AddComponent<EffectHandler>(), ("_particleFire", Particles("Fire", root)));
 
             // The nickname over the head, on its own world canvas turned to the camera.
             var canvas = Add<Canvas>("Nickname", root, new Vector3(0f, 2.1f, 0f));
@@ -87,7 +84,6 @@ namespace Start
 
             Set(bootstrap,
                 ("_camera", Camera()),
-                ("_system", system),
                 ("_motor", motor),
                 ("_characterController", controller),
                 ("_examplePlayer", examplePlayer),
@@ -115,7 +111,7 @@ namespace Start
             GameObject prefab = Engine.Prefab("PlayerCamera");
             prefab.AddComponent<Camera>();
             prefab.AddComponent<AudioListener>();
-            Add<Camera>("WeaponCamera", prefab.transform);
+            Parts.Add<Camera>("WeaponCamera", prefab.transform);
             return prefab;
         }
 
@@ -124,7 +120,7 @@ namespace Start
             GameObject prefab = Engine.Prefab("SceneCamera");
             prefab.AddComponent<Camera>();
             prefab.AddComponent<AudioListener>();
-            return Set(prefab.AddComponent<OrbitalCamera>(), ("_distance", 5f), ("_height", 2f), ("_speed", 20f));
+            return prefab.AddComponent<OrbitalCamera>();
         }
     }
 }

@@ -32,11 +32,7 @@ namespace Start
 
         public static void Build()
         {
-            if (GeneralFunc.Instance != null)
-            {
-                Heroes.Fill(GeneralFunc.Instance.Hero);
-            }
-
+            Heroes.Fill(GeneralFunc.Instance.Hero);
             BotClient.Clear();
 
             // The project's layer collision matrix: a team's projectiles (put on its layer) pass
@@ -64,8 +60,7 @@ namespace Start
             spawnerNode.transform.SetParent(network.transform, false);
             var spawner = Set(spawnerNode.AddComponent<PlayerSpawnerOnline>(),
                 ("_playerPrefab", PlayerPrefab.Build()),
-                ("_cameraPrefab", PlayerPrefab.SceneCamera()),
-                ("_addToDefaultScene", true));
+                ("_cameraPrefab", PlayerPrefab.SceneCamera()));
             Set(spawnerNode.AddComponent<PlayerSetup>(), ("_playerSpawnerOnline", spawner));
         }
 
@@ -74,12 +69,6 @@ namespace Start
             var node = new GameObject(name);
             node.AddComponent<NetworkObject>();
             return node;
-        }
-
-        private static T Panel<T>(string name) where T : Interface_Base
-        {
-            var canvas = Canvas(name, null, true);
-            return Set(canvas.gameObject.AddComponent<T>(), ("_canvas", canvas));
         }
 
         /// <summary>
@@ -113,7 +102,7 @@ namespace Start
 
         private static void RoundView()
         {
-            var view = Panel<Interface_RoundView>("RoundViewPanel");
+            var view = Panel<Interface_RoundView>("RoundViewPanel", null, true);
             var result = Group("RoundResult", view.transform);
             Set(view,
                 ("_canvasGroup", result),
@@ -124,7 +113,7 @@ namespace Start
 
         private static void ModeKingOfTheHill()
         {
-            var mode = Panel<Interface_Mode_KingOfTheHill>("KingOfTheHillPanel");
+            var mode = Panel<Interface_Mode_KingOfTheHill>("KingOfTheHillPanel", null, true);
             Set(mode,
                 ("_imagePoint", Image("HillPoint", mode.transform)),
                 ("_imageProgress", Image("HillProgress", mode.transform)),
@@ -137,7 +126,7 @@ namespace Start
         /// </summary>
         private static void ModePointCapture()
         {
-            var mode = Panel<Interface_Mode_CaptureThePoint>("PointCapturePanel");
+            var mode = Panel<Interface_Mode_CaptureThePoint>("PointCapturePanel", null, true);
             var cells = new Interface_Mode_CaptureThePoint.PointCell[5];
 
             for (int i = 0; i < cells.Length; i++)

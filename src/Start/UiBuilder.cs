@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using General.Interface;
 using Stubs;
 using UnityEngine;
 using UnityEngine.Events;
@@ -64,14 +65,8 @@ namespace Start
 
         public static GameObject Node(string name, Transform parent)
         {
-            var node = new GameObject(name);
+            GameObject node = Parts.Node(name, parent);
             node.AddComponent<RectTransform>();
-
-            if (parent != null)
-            {
-                node.transform.SetParent(parent, false);
-            }
-
             return node;
         }
 
@@ -97,6 +92,15 @@ namespace Start
             return canvas;
         }
 
+        /// <summary>
+        /// A panel of the interface: its canvas, shown or hidden, and the panel's script on it.
+        /// </summary>
+        public static T Panel<T>(string name, Transform parent, bool enabled) where T : Interface_Base
+        {
+            var canvas = Canvas(name, parent, enabled);
+            return Set(canvas.gameObject.AddComponent<T>(), ("_canvas", canvas));
+        }
+
         public static CanvasGroup Group(string name, Transform parent, float alpha = 1f)
         {
             var group = Add<CanvasGroup>(name, parent);
@@ -111,11 +115,9 @@ namespace Start
             return label;
         }
 
-        public static Image Image(string name, Transform parent, Sprite sprite = null)
+        public static Image Image(string name, Transform parent)
         {
-            var image = Add<Image>(name, parent);
-            image.sprite = sprite;
-            return image;
+            return Add<Image>(name, parent);
         }
 
         /// <summary>

@@ -31,16 +31,10 @@ namespace Start
         {
             var rocket = Projectile<ExplosiveProjectile>("Rocket", 25f);
             Set(rocket,
-                ("_overlapSettings", Set(new OverlapSettings(), ("_point", rocket.transform), ("_radius", 2.8f))),
-                ("_usePush", true),
-                ("_maxExplosionRadius", 2.8f),
-                ("_minDamageMultiplier", 0.2f),
-                ("_pushForce", 10f));
+                ("_overlapSettings", Set(new OverlapSettings(), ("_point", rocket.transform))),
+                ("_usePush", true));
 
-            var launcher = Shooter<ProjectileWeapon>("RocketLauncher", new Vector2Int(50, 71), 0.8f);
-            return Set(launcher,
-                ("_projectilePrefab", rocket),
-                ("_particleConfig", Set(new ParticleConfig(), ("_hit", HitParticles("ExplosionHit")))));
+            return Launcher<ProjectileWeapon>("RocketLauncher", new Vector2Int(50, 71), 0.8f, rocket, "ExplosionHit");
         }
 
         public static Weapon HealingRay()
@@ -49,10 +43,8 @@ namespace Start
             return Set(ray,
                 ("_healingValue", 10),
                 ("_healingMaxDistance", 12f),
-                ("_raycastInterval", 0.1f),
-                ("_interfvalHealing", 1f),
                 ("_healingParticle", Particles("HealingBeam", ray.transform)),
-                ("_healingParticleForceFieldTarget", Add<ParticleSystemForceField>("HealingTarget", ray.transform)));
+                ("_healingParticleForceFieldTarget", Parts.Add<ParticleSystemForceField>("HealingTarget", ray.transform)));
         }
 
         public static Weapon HealingOrbLauncher()
@@ -61,10 +53,7 @@ namespace Start
             // The orb flies in an arc: set on the prefab, as Initialize reads it before OnInitialize.
             Set(orb, ("_healing", 15), ("_useArcTrajectory", true));
 
-            var launcher = Shooter<ProjectileWeapon_Healing>("HealingOrbLauncher", new Vector2Int(20, 31), 0.6f);
-            return Set(launcher,
-                ("_projectilePrefab", orb),
-                ("_particleConfig", Set(new ParticleConfig(), ("_hit", HitParticles("HealingHit")))));
+            return Launcher<ProjectileWeapon_Healing>("HealingOrbLauncher", new Vector2Int(20, 31), 0.6f, orb, "HealingHit");
         }
 
         public static Weapon ScopedRifle()
@@ -72,7 +61,6 @@ namespace Start
             var rifle = Gun<RaycastGun_Scope>("ScopedRifle", new Vector2Int(40, 41), 1.2f, 5);
             return Set(rifle,
                 ("_scopeFOV", 20f),
-                ("_scopeProgressTime", 2f),
                 ("_minDamage", 40),
                 ("_maxDamage", 150),
                 ("_reloadTime", 2f));
@@ -102,6 +90,17 @@ namespace Start
                 ("_muzzleParticle", Particles("MuzzleFlash", muzzle, false, 0.1f)),
                 ("_fireAudio", Audio(gun.gameObject, name + "Shot")),
                 ("_fireClip", new AudioClip(name + "Shot", 0.2f)));
+        }
+
+        /// <summary>
+        /// A projectile weapon: its projectile and the pooled particles of the projectile's hit.
+        /// </summary>
+        private static T Launcher<T>(string name, Vector2Int damage, float fireRate, Projectile projectile, string hit)
+            where T : ProjectileWeapon
+        {
+            return Set(Shooter<T>(name, damage, fireRate),
+                ("_projectilePrefab", projectile),
+                ("_particleConfig", Set(new ParticleConfig(), ("_hit", HitParticles(hit)))));
         }
 
         /// <summary>
@@ -155,7 +154,7 @@ namespace Start
             main.loop = false;
             main.duration = 0.5f;
             Audio(prefab, name).volume = 0.8f;
-            Set(prefab.AddComponent<ObjectPoolReturnParticle>(), ("_autoReturnToPool", true));
+            prefab.AddComponent<ObjectPoolReturnParticle>();
             return particles;
         }
     }

@@ -10,7 +10,7 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, OutBack }
+    public enum Ease { Linear, InQuad, OutQuad, InOutQuad, OutBack }
 
     /// <summary>
     /// Plays at once and advances on the player loop (Engine.OnTimers) by Time.deltaTime. Starts from the target's
@@ -27,12 +27,7 @@ namespace DG.Tweening
         internal Ease Ease = Ease.OutQuad;
         internal TweenCallback Complete;
 
-        public void Kill(bool complete = false)
-        {
-            if (!DOTween.Tweens.Remove(this) || !complete) return;
-            Apply(1f);
-            Complete?.Invoke();
-        }
+        public void Kill() => DOTween.Tweens.Remove(this);
 
         internal void Apply(float p)
         {

@@ -1,9 +1,6 @@
 // Stand-in for FishNet's InstanceFinder, for the game's code only.
 using FishNet.Managing;
 using FishNet.Managing.Client;
-using FishNet.Managing.Scened;
-using FishNet.Managing.Server;
-using FishNet.Managing.Timing;
 using Stubs;
 
 namespace FishNet
@@ -12,10 +9,7 @@ namespace FishNet
     public static class InstanceFinder
     {
         public static NetworkManager NetworkManager => UnityEngine.Object.FindObjectOfType<NetworkManager>();
-        public static ServerManager ServerManager => NetSim.Server;
         public static ClientManager ClientManager => NetSim.Client;
-        public static TimeManager TimeManager => NetSim.Time;
-        public static SceneManager SceneManager => NetSim.Scenes;
 
         /// <summary>True only in the server context while the room server runs.</summary>
         public static bool IsServerStarted => NetSim.Server.Started && LoopContext.Current == 1;

@@ -3,16 +3,12 @@ namespace FishNet.Managing.Logging
 {
     public enum LoggingType
     {
-        Off,
-        Error,
-        Warning,
-        Common,
     }
 }
 
 namespace FishNet.Component.Spawning
 {
-    public class PlayerSpawner : UnityEngine.MonoBehaviour
+    public class PlayerSpawner
     {
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in support for FishNet: the one process's room server, local client and simulated remote clients (contract §3).
+// Stand-in support for FishNet: the one process's room server, local client and simulated remote clients (DESIGN.md).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,6 @@ using FishNet.Managing.Object;
 using FishNet.Managing.Scened;
 using FishNet.Managing.Server;
 using FishNet.Managing.Timing;
-using FishNet.Object;
 using FishNet.Transporting;
 using UnityEngine;
 
@@ -96,7 +95,7 @@ namespace Stubs
         {
             foreach (var nob in ManagedObjects.Spawned.Where(n => n != null && n.Owner == conn).ToList())
                 if (nob.IsSpawned)
-                    ManagedObjects.Despawn(nob.gameObject, DespawnType.Destroy);
+                    ManagedObjects.Despawn(nob.gameObject);
             Server.RaiseRemoteConnectionState(conn, RemoteConnectionState.Stopped);
             conn.IsValid = false;
             conn.SetFirstObject(null);
@@ -112,7 +111,6 @@ namespace Stubs
             Sender = null;
             _nextClientId = 0;
             ManagedObjects.Spawned.Clear();
-            ManagedObjects.NextObjectId = 0;
         }
     }
 }

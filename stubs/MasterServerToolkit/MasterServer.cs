@@ -142,7 +142,6 @@ namespace MasterServerToolkit.MasterServer
 
         public void Add(string key, string value) => _values[key] = value;
         public void Add(string key, int value) => _values[key] = value.ToString();
-        public bool Has(string key) => _values.ContainsKey(key);
         public string AsString(string key, string defValue = "") => _values.TryGetValue(key, out var v) ? v : defValue;
         public int AsInt(string key, int defValue = 0) => int.TryParse(AsString(key, null), out var v) ? v : defValue;
 

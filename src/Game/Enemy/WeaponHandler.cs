@@ -146,7 +146,7 @@ namespace Game.Enemy
                 _weapons[i].SetInHand(i == index);
             }
 
-            _armIKHelper?.SetNew(Current.PointLeftArm, Current.PointRightArm);
+            _armIKHelper.SetNew(Current.PointLeftArm, Current.PointRightArm);
 
             if (IsOwner)
             {

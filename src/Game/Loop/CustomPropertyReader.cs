@@ -20,10 +20,7 @@ namespace Game.Loop
         /// </summary>
         public string GetEnum<T>(string key, string defaultValue) where T : struct, Enum
         {
-            string value = _roomServerManager != null
-                ? _roomServerManager.RoomOptions.AsString(key, defaultValue)
-                : defaultValue;
-
+            string value = _roomServerManager.RoomOptions.AsString(key, defaultValue);
             return Enum.TryParse(value, out T _) ? value : defaultValue;
         }
     }

@@ -17,14 +17,6 @@ namespace Game.Loop
         public event Action<Collider[]> OnTriggerEnterEvent;
         public event Action<Collider> OnTriggerExitEvent;
 
-        private void Awake()
-        {
-            if (_collider == null)
-            {
-                _collider = GetComponent<Collider>();
-            }
-        }
-
         private void Update()
         {
             Bounds bounds = _collider.bounds;

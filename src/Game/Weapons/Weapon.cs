@@ -76,7 +76,7 @@ namespace Game.Weapons
         /// </summary>
         public virtual void UpdateAmmoUi()
         {
-            InterfaceManager.Instance?.MainGame.Ammo.Set();
+            InterfaceManager.Instance.MainGame.Ammo.Set();
         }
 
         public virtual void Respawn()

@@ -3,8 +3,7 @@ using System;
 namespace General.Interface
 {
     /// <summary>
-    /// A button that grows while the pointer is over it and tells when the pointer enters and
-    /// leaves.
+    /// A button that tells when the pointer enters and leaves it.
     /// </summary>
     public interface IHoverScaleEffect
     {

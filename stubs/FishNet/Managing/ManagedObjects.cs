@@ -9,14 +9,13 @@ using UnityEngine;
 namespace FishNet.Managing.Object
 {
     /// <summary>
-    /// Spawning instantiates nothing: it gives the NetworkObjects of a hierarchy (nested ones too) an id and an owner,
+    /// Spawning instantiates nothing: it gives the NetworkObjects of a hierarchy (nested ones too) an owner,
     /// pins the hierarchy to the shared context, then calls OnStartServer (server context) and OnStartClient
-    /// (client context) on their NetworkBehaviours. Despawning calls OnStopClient/OnStopServer, then destroys or deactivates.
+    /// (client context) on their NetworkBehaviours. Despawning calls OnStopClient/OnStopServer, then destroys.
     /// </summary>
     public static class ManagedObjects
     {
         internal static readonly List<NetworkObject> Spawned = new List<NetworkObject>();
-        internal static int NextObjectId;
 
         internal static void Spawn(GameObject go, NetworkConnection owner)
         {
@@ -35,16 +34,13 @@ namespace FishNet.Managing.Object
             Start(nobs);
         }
 
-        internal static void Despawn(GameObject go, DespawnType? despawnType)
+        internal static void Despawn(GameObject go)
         {
             var nobs = go.GetComponentsInChildren<NetworkObject>(true).Where(n => n.IsSpawned).ToList();
             Stop(nobs);
             foreach (var t in go.GetComponentsInChildren<Transform>(true))
                 t.gameObject.contextPinned = false;
-            if (despawnType == DespawnType.Pool)
-                go.SetActive(false);
-            else
-                UnityEngine.Object.Destroy(go);
+            UnityEngine.Object.Destroy(go);
         }
 
         /// <summary>Server stop: every live spawned object despawns; all but the scene's are destroyed.</summary>
@@ -59,7 +55,6 @@ namespace FishNet.Managing.Object
 
         private static void Register(NetworkObject nob, NetworkConnection owner, bool sceneObject)
         {
-            nob.ObjectId = NextObjectId++;
             nob.IsSceneObject = sceneObject;
             nob.Owner = owner;
             nob.IsSpawned = true;

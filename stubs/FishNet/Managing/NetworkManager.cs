@@ -2,7 +2,6 @@
 using FishNet.Managing.Client;
 using FishNet.Managing.Scened;
 using FishNet.Managing.Server;
-using FishNet.Managing.Timing;
 using Stubs;
 using UnityEngine;
 
@@ -13,10 +12,7 @@ namespace FishNet.Managing
     {
         public ServerManager ServerManager => NetSim.Server;
         public ClientManager ClientManager => NetSim.Client;
-        public TimeManager TimeManager => NetSim.Time;
         public SceneManager SceneManager => NetSim.Scenes;
-        public bool IsServerStarted => InstanceFinder.IsServerStarted;
-        public bool IsClientStarted => InstanceFinder.IsClientStarted;
 
         public void LogWarning(string value) => Debug.LogWarning(value);
     }

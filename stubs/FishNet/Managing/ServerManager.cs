@@ -50,7 +50,7 @@ namespace FishNet.Managing.Server
         public void Despawn(GameObject go, DespawnType? despawnType = null)
         {
             if (CanChangeObjects("Despawn", go))
-                ManagedObjects.Despawn(go, despawnType);
+                ManagedObjects.Despawn(go);
         }
 
         public void Despawn(NetworkObject nob, DespawnType? despawnType = null) => Despawn(nob.gameObject, despawnType);

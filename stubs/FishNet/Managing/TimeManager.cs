@@ -8,14 +8,8 @@ namespace FishNet.Managing.Timing
     {
         public uint Tick { get; internal set; }
 
-        public double TickDelta => UnityEngine.Time.deltaTime;
-
-        /// <summary>Seconds since the given tick.</summary>
-        public double TimePassed(uint previousTick, bool allowNegative = false)
-        {
-            double passed = ((long)Tick - previousTick) * TickDelta;
-            return allowNegative ? passed : Math.Max(0d, passed);
-        }
+        /// <summary>Seconds since the given tick, not below zero.</summary>
+        public double TimePassed(uint previousTick) => Math.Max(0d, ((long)Tick - previousTick) * (double)UnityEngine.Time.deltaTime);
     }
 
     public struct PreciseTick

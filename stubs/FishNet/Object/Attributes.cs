@@ -7,7 +7,6 @@ namespace FishNet.Object
     public class ServerRpcAttribute : Attribute
     {
         public bool RequireOwnership = true;
-        public bool RunLocally;
     }
 
     [AttributeUsage(AttributeTargets.Method)]
@@ -37,6 +36,5 @@ namespace FishNet.Object
     public enum DespawnType
     {
         Destroy,
-        Pool,
     }
 }

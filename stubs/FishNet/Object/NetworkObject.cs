@@ -5,12 +5,9 @@ using UnityEngine;
 
 namespace FishNet.Object
 {
-    /// <summary>Marks a networked hierarchy; spawning gives it an id and an owner (see FishNet.Managing.Object.ManagedObjects).</summary>
+    /// <summary>Marks a networked hierarchy; spawning gives it an owner (see FishNet.Managing.Object.ManagedObjects).</summary>
     public class NetworkObject : MonoBehaviour
     {
-        [field: NonSerialized]
-        public int ObjectId { get; internal set; } = -1;
-
         /// <summary>The owning client, or an invalid connection when nobody owns it.</summary>
         public NetworkConnection Owner { get; internal set; } = Stubs.NetSim.Empty;
 

@@ -21,7 +21,7 @@ namespace UnityEngine
         public static void LogException(Exception e) =>
             Console.WriteLine("Exception: " + e.GetType().Name + ": " + e.Message + " " + e.StackTrace?.Split('\n')[0].Trim());
 
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
 
     public class SerializeField : Attribute { }
@@ -40,15 +40,13 @@ namespace UnityEngine
 
     public class RequireComponent : Attribute
     {
-        internal readonly Type[] types;
-        public RequireComponent(Type type, Type type2 = null, Type type3 = null) { types = new[] { type, type2, type3 }; }
+        internal readonly Type type;
+        public RequireComponent(Type type) { this.type = type; }
     }
 }
 
+// Named in the game's `using`s only.
 namespace UnityEngine.Serialization
 {
-    public class FormerlySerializedAsAttribute : System.Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) { }
-    }
+    public class FormerlySerializedAsAttribute : System.Attribute { }
 }

@@ -14,7 +14,7 @@ namespace UnityEngine
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion rotation)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion rotation)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original is Component c ? c.gameObject : (GameObject)original;
@@ -25,7 +25,7 @@ namespace UnityEngine
             root._name = src._name + "(Clone)";
             Transform t = root.transform, st = src.transform;
             if (parent != null) t.Link(parent);
-            if (parent == null || worldStays) { t.position = st.position; t.rotation = st.rotation; }
+            if (parent == null) { t.position = st.position; t.rotation = st.rotation; }
             if (position != null) { t.position = position.Value; t.rotation = rotation; }
             foreach (Object o in map.Values)
                 if (o is GameObject g) g.loopContext = LoopContext.Current;
@@ -97,14 +97,12 @@ namespace UnityEngine
                 r = n;
                 return true;
             }
-            if (t.IsValueType) r = RuntimeHelpersCopy(v);
+            if (t.IsValueType) r = System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(v);
             else if (existing != null && existing.GetType() == t) r = existing;
             else if (t.GetConstructor(Fields & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) is ConstructorInfo ctor) r = ctor.Invoke(null);
             else return false;
             CopyFields(v, r, map);
             return true;
         }
-
-        static object RuntimeHelpersCopy(object boxed) => System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(boxed);
     }
 }

@@ -19,10 +19,9 @@ namespace Stubs
 
     public static class Engine
     {
-        // Per-frame hooks, run in context 0: OnFrameStart before Start/Update, OnFrame (alias OnTimers) after
-        // Invoke, OnPhysics after OnFrame and before LateUpdate. OnReset at the end of Reset.
-        public static event Action OnFrameStart, OnFrame, OnPhysics, OnReset;
-        public static event Action OnTimers { add => OnFrame += value; remove => OnFrame -= value; }
+        // Per-frame hooks, run in context 0: OnFrameStart before Start/Update, OnTimers after Invoke,
+        // OnPhysics after OnTimers and before LateUpdate. OnReset at the end of Reset.
+        public static event Action OnFrameStart, OnTimers, OnPhysics, OnReset;
 
         internal static readonly List<GameObject> objects = new List<GameObject>(), assets = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -33,7 +32,7 @@ namespace Stubs
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         internal static Scene active = new Scene(1, ""), ddol = new Scene(-1, "DontDestroyOnLoad");
         internal static long frame;
-        internal static bool inFrame, building;
+        internal static bool building;
         internal static double Now => frame / 30.0;
 
         class Invocation
@@ -76,7 +75,7 @@ namespace Stubs
             _invokes.Clear();
             _destroys.Clear();
             frame = 0;
-            inFrame = building = false;
+            building = false;
             LoopContext.Current = 0;
             SceneManager.Reset();
             Hook(OnReset);
@@ -84,7 +83,6 @@ namespace Stubs
 
         static void Frame()
         {
-            inFrame = true;
             frame++;
             Hook(OnFrameStart);
             foreach (MonoBehaviour b in behaviours.ToArray())
@@ -98,16 +96,14 @@ namespace Stubs
             {
                 if (i.gone || i.mb.destroyed) { i.gone = true; continue; }
                 if (Now < i.at - 1e-6) continue;
-                if (i.rate > 0) i.at += i.rate;
-                else i.gone = true;
+                i.at += i.rate;
                 Call(i.mb, i.name);
             }
             _invokes.RemoveAll(i => i.gone);
-            Hook(OnFrame);
+            Hook(OnTimers);
             Hook(OnPhysics);
             foreach (MonoBehaviour b in behaviours.ToArray())
                 if (b.live && b.started) Call(b, "LateUpdate");
-            inFrame = false;
             int k;
             while ((k = _destroys.FindIndex(d => Now >= d.at - 1e-6)) >= 0)
             {
@@ -315,17 +311,26 @@ namespace Stubs
                 if (ReferenceEquals(i.mb, mb) && i.name == name) i.gone = true;
         }
 
-        // Calls a parameterless Unity message (any visibility, most derived declaration, virtual dispatch).
-        internal static void Call(MonoBehaviour mb, string message)
+        // Calls a Unity message (any visibility, most derived declaration, virtual dispatch) in the object's loop
+        // context: parameterless, or taking arg when one is given.
+        internal static void Call(MonoBehaviour mb, string message, object arg = null)
         {
             if (!_methods.TryGetValue((mb.GetType(), message), out MethodInfo m))
             {
+                Type[] parameters = arg == null ? Type.EmptyTypes : new[] { arg.GetType() };
                 for (Type t = mb.GetType(); m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                     m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic |
-                        BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                        BindingFlags.DeclaredOnly, null, parameters, null);
                 _methods[(mb.GetType(), message)] = m;
             }
-            if (m != null) Run(mb.gameObject.loopContext, () => m.Invoke(mb, null));
+            if (m != null) Run(mb.gameObject.loopContext, () => m.Invoke(mb, arg == null ? null : new[] { arg }));
+        }
+
+        // Calls a message on each MonoBehaviour of an object, as SendMessage does.
+        internal static void Send(GameObject target, string message, object arg = null)
+        {
+            foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
+                if (mb != null) Call(mb, message, arg);
         }
 
         // Runs a callback in a loop context; an exception is logged and the loop goes on, as in Unity.

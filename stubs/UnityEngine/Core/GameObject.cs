@@ -45,8 +45,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in r.types)
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+                if (GetComponent(r.type) == null) AddComponent(r.type);
             Component c = Engine.Attach(this, type);
             Engine.Refresh(this, false);
             return c;

@@ -36,13 +36,10 @@ namespace UnityEngine
             if (g != null && !g.asset) g.transform.root.gameObject._scene = Engine.ddol;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, default);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            (T)Cloner.Clone(original, parent, false, null, default);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, default);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, null, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Cloner.Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Cloner.Clone(original, parent, false, position, rotation);
+            (T)Cloner.Clone(original, null, position, rotation);
 
         // Active objects of the loaded scenes (never prefabs), in creation order.
         public static T FindObjectOfType<T>() where T : Object => Engine.Find(typeof(T), false).OfType<T>().FirstOrDefault();

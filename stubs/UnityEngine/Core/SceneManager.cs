@@ -7,7 +7,7 @@ using Stubs;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -23,8 +23,6 @@ namespace UnityEngine.SceneManagement
         static readonly List<AsyncOperation> _pending = new List<AsyncOperation>();
         static bool _busy;
         static int _handles = 1;
-
-        public static Scene GetActiveScene() => Engine.active;
 
         public static void LoadScene(string sceneName)
         {

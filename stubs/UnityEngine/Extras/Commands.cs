@@ -58,19 +58,16 @@ namespace Stubs
                     case "click":
                         Button button = Find<Button>(Rest(line, 1));
                         InUi(() => button.onClick.Invoke());
-                        Engine.Step(1);
                         break;
                     case "type":
                         InputField field = Find<InputField>(Arg(args, 0));
                         string text = Rest(line, 2);
                         InUi(() => field.text = text);
-                        Engine.Step(1);
                         break;
                     case "slide":
                         Slider slider = Find<Slider>(Arg(args, 0));
                         float value = Num(args, 1);
                         InUi(() => slider.value = value);
-                        Engine.Step(1);
                         break;
                     case "key": Hold(Key(Arg(args, 0)), 0f); ReleaseHeld(); break;
                     case "hold": Hold(Key(Arg(args, 0)), Num(args, 1)); break;
@@ -137,8 +134,12 @@ namespace Stubs
             return Enum.TryParse(name, true, out KeyCode key) && !int.TryParse(name, out _) ? key : throw new CommandError("unknown key: " + name);
         }
 
-        // UI handlers run as the player's clicks do: in the shared context, an exception logged.
-        private static void InUi(Action action) => Engine.Run(0, action);
+        // UI handlers run as the player's clicks do: in the shared context, an exception logged; then a frame passes.
+        private static void InUi(Action action)
+        {
+            Engine.Run(0, action);
+            Engine.Step(1);
+        }
 
         // The first active, interactable control that can be clicked, named NAME (or ending in the path Parent/NAME),
         // else labelled NAME.

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    // The keys the game reads, with Unity's values.
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Comma = 44, Minus = 45, Period = 46, Slash = 47,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2
+        Tab = 9, Space = 32, Comma = 44, Period = 46, Alpha0 = 48, Alpha1, Alpha2, Alpha3, M = 109, P = 112, R = 114,
+        Mouse0 = 323, Mouse1
     }
 
     // A key or mouse button pressed before a frame is "down" in that frame only; released, "up" in the next frame.
@@ -31,9 +27,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => _frameAxes.TryGetValue(axisName, out float f) ? f : _axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool anyKey => _held.Count > 0;
-        public static bool anyKeyDown => _down.Count > 0;
 
         internal static void Press(KeyCode key) { if (_held.Add(key)) _nextDown.Add(key); }
         internal static void Release(KeyCode key) { if (_held.Remove(key)) _nextUp.Add(key); }

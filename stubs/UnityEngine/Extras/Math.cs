@@ -11,12 +11,9 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static bool operator ==(Vector2 a, Vector2 b) => (a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) < 9.99999944E-11f;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public override bool Equals(object o) => o is Vector2 v && x == v.x && y == v.y;
         public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
@@ -105,7 +102,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
             }
-            set => this = Euler(value);
         }
         static float Wrap(float a) { a %= 360f; return a < 0 ? a + 360f : a; }
 
@@ -180,8 +176,6 @@ namespace UnityEngine
         public static Color red => new Color(1, 0, 0);
         public static Color white => new Color(1, 1, 1);
         public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
-        public static bool operator ==(Color x, Color y) => x.Equals(y);
-        public static bool operator !=(Color x, Color y) => !x.Equals(y);
         public override bool Equals(object o) => o is Color c && r == c.r && g == c.g && b == c.b && a == c.a;
         public override int GetHashCode() => HashCode.Combine(r, g, b, a);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
@@ -230,29 +224,18 @@ namespace UnityEngine
     {
         private static System.Random _rng = new System.Random();
         internal static void Reset() => _rng = new System.Random();
-        public static void InitState(int seed) => _rng = new System.Random(seed);
         public static float value => (float)_rng.NextDouble();
         public static int Range(int min, int max) => max > min ? _rng.Next(min, max) : min;
-        public static float Range(float min, float max) => min + (float)_rng.NextDouble() * (max - min);
     }
 
     [Serializable]
     public struct LayerMask
     {
         [SerializeField] private int m_Mask;
-        // The layers the game and its scenes name: 3 the local player, 12/13 the two teams.
-        private static readonly string[] Names = new string[32];
-        static LayerMask()
-        {
-            Names[0] = "Default"; Names[1] = "TransparentFX"; Names[2] = "Ignore Raycast"; Names[3] = "Player";
-            Names[4] = "Water"; Names[5] = "UI"; Names[6] = "Enemy"; Names[7] = "Wall";
-            Names[12] = "FirstTeam"; Names[13] = "SecondTeam";
-        }
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int v) => new LayerMask { m_Mask = v };
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
-        public static int NameToLayer(string name) => Array.IndexOf(Names, name);
+        // The layers the game and its scenes name: 12/13 are the two teams.
+        public static int NameToLayer(string name) => name switch { "Wall" => 7, "FirstTeam" => 12, "SecondTeam" => 13, _ => -1 };
         public static int GetMask(params string[] names)
         {
             int m = 0;

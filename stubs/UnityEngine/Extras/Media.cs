@@ -5,19 +5,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Sprite : Object { public Sprite() { } public Sprite(string name) { this.name = name; } }
-    public class Mesh : Object { public Mesh() { } public Mesh(string name) { this.name = name; } }
+    public class Sprite : Object { public Sprite(string name) { this.name = name; } }
+    public class Mesh : Object { public Mesh(string name) { this.name = name; } }
     public class AudioClip : Object
     {
         [SerializeField] private float m_Length = 1f;
-        public AudioClip() { }
         public AudioClip(string name, float length = 1f) { this.name = name; m_Length = length; }
         public float length => m_Length;
     }
     public class Material : Object
     {
         [SerializeField] private Color m_Color = Color.white;
-        public Material() { }
         public Material(string name) { this.name = name; }
         public Material(Material source) { name = source.name; m_Color = source.m_Color; }
         public Color color { get => m_Color; set => m_Color = value; }
@@ -65,7 +63,6 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
     public class ParticleSystem : Component
     {
@@ -89,11 +86,9 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public bool isPlaying => _playing;
 
-        private IEnumerable<ParticleSystem> Tree(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
-
-        public void Play(bool withChildren = true)
+        public void Play()
         {
-            foreach (ParticleSystem p in Tree(withChildren))
+            foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>())
             {
                 if (p._playing) continue;
                 p._playing = true;
@@ -103,9 +98,9 @@ namespace UnityEngine
         }
 
         // The stop action (OnParticleSystemStopped for Callback) follows at the next particle step.
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        public void Stop(bool withChildren = true)
         {
-            foreach (ParticleSystem p in Tree(withChildren))
+            foreach (ParticleSystem p in withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this })
             {
                 if (!p._playing) continue;
                 p._playing = false;
@@ -127,7 +122,7 @@ namespace UnityEngine
             {
                 _stopped.Remove(p);
                 if (p == null || p._playing) continue;
-                if (p.m_StopAction == ParticleSystemStopAction.Callback) Messages.Send(p.gameObject, "OnParticleSystemStopped");
+                if (p.m_StopAction == ParticleSystemStopAction.Callback) Stubs.Engine.Send(p.gameObject, "OnParticleSystemStopped");
                 else if (p.m_StopAction == ParticleSystemStopAction.Disable) p.gameObject.SetActive(false);
                 else if (p.m_StopAction == ParticleSystemStopAction.Destroy) Object.Destroy(p.gameObject);
             }
@@ -144,13 +139,11 @@ namespace UnityEngine
     {
         [SerializeField] private AudioClip m_Clip;
         [SerializeField] private float m_Volume = 1f;
-        [SerializeField] private bool m_Loop;
         [NonSerialized] private float _playingUntil = float.NegativeInfinity;
         public AudioClip clip { get => m_Clip; set => m_Clip = value; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
-        public bool loop { get => m_Loop; set => m_Loop = value; }
         public bool isPlaying => Time.time < _playingUntil && isActiveAndEnabled;
-        public void Play() => _playingUntil = m_Loop || m_Clip == null ? float.PositiveInfinity : Time.time + m_Clip.length;
+        public void Play() => _playingUntil = m_Clip == null ? float.PositiveInfinity : Time.time + m_Clip.length;
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
             if (clip != null) _playingUntil = MathF.Max(_playingUntil, Time.time + clip.length);
@@ -164,17 +157,7 @@ namespace UnityEngine
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
 
         // The first enabled camera (the stand-in has no tags).
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                {
-                    if (c.isActiveAndEnabled) return c;
-                }
-                return null;
-            }
-        }
+        public static Camera main => Array.Find(FindObjectsOfType<Camera>(), c => c.isActiveAndEnabled);
 
         // Viewport (0..1) to a ray from the camera's position through that point of a 1920x1080 view.
         public Ray ViewportPointToRay(Vector3 position)
@@ -186,7 +169,7 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(new Vector3(position.x / Screen.width, position.y / Screen.height, 0));
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {

@@ -2,7 +2,6 @@
 // Shapes are their world bounds (axis-aligned, rotation ignored); no forces are simulated.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -33,21 +32,15 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        [SerializeField] private Vector3 m_Center;
         [SerializeField] private Vector3 m_Size = Vector3.one;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public Vector3 size { get => m_Size; set => m_Size = value; }
-        internal override Vector3 LocalCenter => m_Center;
         internal override Vector3 WorldSize(Vector3 s) => Vector3.Scale(m_Size, s);
     }
 
     public class SphereCollider : Collider
     {
-        [SerializeField] private Vector3 m_Center;
         [SerializeField] private float m_Radius = 0.5f;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
-        internal override Vector3 LocalCenter => m_Center;
         internal override Vector3 WorldSize(Vector3 s) => Vector3.one * (2f * m_Radius * MathF.Max(s.x, MathF.Max(s.y, s.z)));
     }
 
@@ -123,10 +116,10 @@ namespace UnityEngine
             _lastCenters.Clear();
         }
 
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        public static void IgnoreLayerCollision(int layer1, int layer2)
         {
-            if (ignore) { _ignoreLayers[layer1] |= 1 << layer2; _ignoreLayers[layer2] |= 1 << layer1; }
-            else { _ignoreLayers[layer1] &= ~(1 << layer2); _ignoreLayers[layer2] &= ~(1 << layer1); }
+            _ignoreLayers[layer1] |= 1 << layer2;
+            _ignoreLayers[layer2] |= 1 << layer1;
         }
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (_ignoreLayers[layer1] & (1 << layer2)) != 0;
 
@@ -270,36 +263,9 @@ namespace UnityEngine
                 m_Collider = other,
                 m_Contacts = new[] { new ContactPoint { m_Point = point, m_Normal = normal } }
             };
-            Messages.Send(self.gameObject, "OnCollisionEnter", collision);
+            Stubs.Engine.Send(self.gameObject, "OnCollisionEnter", collision);
             Rigidbody body = self.attachedRigidbody;
-            if (body != null && body.gameObject != self.gameObject) Messages.Send(body.gameObject, "OnCollisionEnter", collision);
-        }
-    }
-
-    // Calls a Unity message (a private method found by reflection) on each MonoBehaviour of an object,
-    // with the loop context set to the object's.
-    internal static class Messages
-    {
-        private static readonly Dictionary<(Type, string), MethodInfo> _cache = new Dictionary<(Type, string), MethodInfo>();
-
-        internal static void Send(GameObject target, string message, object arg = null)
-        {
-            foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
-            {
-                if (mb == null) continue;
-                MethodInfo m = Find(mb.GetType(), message);
-                if (m == null) continue;
-                Stubs.Engine.Run(target.loopContext, () => m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null));
-            }
-        }
-
-        private static MethodInfo Find(Type type, string name)
-        {
-            if (_cache.TryGetValue((type, name), out MethodInfo found)) return found;
-            MethodInfo m = null;
-            for (Type t = type; t != null && m == null; t = t.BaseType)
-                m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            return _cache[(type, name)] = m;
+            if (body != null && body.gameObject != self.gameObject) Stubs.Engine.Send(body.gameObject, "OnCollisionEnter", collision);
         }
     }
 }

@@ -12,12 +12,11 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        private List<Delegate> _calls;
-        private protected List<Delegate> Calls => _calls ??= new List<Delegate>();
-        private protected void Add(Delegate call) => Calls.Add(call);
-        private protected void Remove(Delegate call) => Calls.Remove(call);
-        public void RemoveAllListeners() => Calls.Clear();
-        private protected void Raise(Action<Delegate> invoke) { foreach (Delegate d in Calls.ToArray()) invoke(d); }
+        private readonly List<Delegate> _calls = new List<Delegate>();
+        private protected void Add(Delegate call) => _calls.Add(call);
+        private protected void Remove(Delegate call) => _calls.Remove(call);
+        public void RemoveAllListeners() => _calls.Clear();
+        private protected void Raise(Action<Delegate> invoke) { foreach (Delegate d in _calls.ToArray()) invoke(d); }
     }
 
     [Serializable]
@@ -32,7 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) => Raise(d => ((UnityAction<T0>)d)(arg0));
     }
 }
@@ -61,29 +59,21 @@ namespace UnityEngine.UI
     public abstract class Graphic : MonoBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
-        public virtual Color color { get => m_Color; set => m_Color = value; }
+        public Color color { get => m_Color; set => m_Color = value; }
     }
 
-    public abstract class MaskableGraphic : Graphic { }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private Type m_Type;
-        [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public Type type { get => m_Type; set => m_Type = value; }
-        public FillMethod fillMethod { get => m_FillMethod; set => m_FillMethod = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField] private string m_Text = "";
-        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
     public class Selectable : MonoBehaviour
@@ -99,7 +89,7 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
     }
 
     public class InputField : Selectable
@@ -108,7 +98,7 @@ namespace UnityEngine.UI
         [SerializeField] private string m_Text = "";
         [SerializeField] private Text m_TextComponent;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public OnChangeEvent onValueChanged => m_OnValueChanged;
         public Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public string text
         {
@@ -134,7 +124,7 @@ namespace UnityEngine.UI
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public SliderEvent onValueChanged => m_OnValueChanged;
         public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
         public float value

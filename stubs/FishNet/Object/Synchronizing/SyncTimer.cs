@@ -30,14 +30,12 @@ namespace FishNet.Object.Synchronizing
             Raise(SyncTimerOperation.Stop, prev, 0f);
         }
 
-        public void Update() => Update(UnityEngine.Time.deltaTime);
-
-        public void Update(float delta)
+        public void Update()
         {
             if (Remaining <= 0f)
                 return;
             float prev = Remaining;
-            Remaining -= delta;
+            Remaining -= UnityEngine.Time.deltaTime;
             if (Remaining > 0f)
                 return;
             Remaining = 0f;

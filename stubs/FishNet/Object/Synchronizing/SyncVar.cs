@@ -22,8 +22,6 @@ namespace FishNet.Object.Synchronizing
         {
         }
 
-        public SyncVar(T initialValue, SyncTypeSettings settings) => _value = initialValue;
-
         public T Value
         {
             get => _value;

@@ -41,7 +41,7 @@ namespace Game.Weapons.Shooting.Raycast
         public override void Init(IEnemy enemy, Camera camera)
         {
             base.Init(enemy, camera);
-            _ammoInterface = InterfaceManager.Instance?.MainGame.Ammo;
+            _ammoInterface = InterfaceManager.Instance.MainGame.Ammo;
         }
 
         public override void SetInHand(bool value)
@@ -88,13 +88,10 @@ namespace Game.Weapons.Shooting.Raycast
 
         public override void UpdateAmmoUi()
         {
-            if (!IsClientStarted || _ammoInterface == null)
-                return;
-
-            if (MaxAmmo > 0)
+            if (IsClientStarted && _ammoInterface != null)
+            {
                 _ammoInterface.Set(CurrentAmmo, MaxAmmo);
-            else
-                _ammoInterface.Set();
+            }
         }
 
         public override bool NeedReload()
