@@ -56,6 +56,9 @@ namespace Tests
 
         public static string Show() => Commands.Show();
 
+        /// <summary>What the game has printed since the last boot.</summary>
+        public static string Said => _log.ToString();
+
         public static bool Shown(Interface_Base panel) => panel.Canvas.enabled;
 
         /// <summary>The visible texts named so, in the order shown.</summary>

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Game.Enemy;
 using Game.Loop;
 using General;
@@ -192,14 +193,16 @@ namespace Tests
         public void Job14_Scoreboard()
         {
             Boot();
+            YG.YG2.saves.PlayerLevel = 26;
             EnterRoom();
             Enemy red = Bot("Red", 0, Ahead(5f));
             Enemy blue = Bot("Blue", 2, Ahead(1f));
             BotShoots(blue, red, 500);
             Do("hold Tab 0.1");
             Assert.True(Shown(Ui.PlayerList));
-            Assert.Equal(new[] { "1 PLAYER", "2 PLAYERS" }, Texts("LeftCount").Concat(Texts("RightCount")).OrderBy(t => t));
+            Assert.Equal(new[] { "2 PLAYERS", "1 PLAYER" }, Texts("LeftCount").Concat(Texts("RightCount")));
             Assert.Equal(new[] { "Bot2", Me.GetComponentInChildren<NicknameView>().Nickname.Value, "Bot1" }, Texts("Name"));
+            Assert.Equal(new[] { "1", "26", "1" }, Texts("Level"));
             Assert.Equal(new[] { "1", "0", "0" }, Texts("Score"));
             Do("wait 0.1");
             Assert.False(Shown(Ui.PlayerList));
@@ -247,6 +250,9 @@ namespace Tests
             WalkTo("Point5");
             Do("wait 4");
             Assert.Equal("1", Texts("BlueRounds").Single());
+            int from = Said.Length;
+            Do("wait 10.5", "wait 46");
+            Assert.Single(Regex.Matches(Said.Substring(from), "Ничья"));
         }
 
         [Fact]
@@ -325,6 +331,11 @@ namespace Tests
             Do("aim Bot1", "wait 0.6");
             Assert.Equal("Bot1", Texts("HoverName").Single());
             Assert.Equal("150/150", Texts("HoverHealthText").Single());
+            Bot("Red", 0, Ahead(5f) + Me.transform.rotation * Vector3.right * 3f);
+            Do("aim Bot2", "wait 0.6");
+            Assert.Empty(Texts("HoverName"));
+            Do("aim Bot1", "wait 0.6");
+            Assert.Equal("Bot1", Texts("HoverName").Single());
         }
 
         [Fact]

@@ -205,6 +205,10 @@ namespace Game.Loop
             }
 
             _capturePoints.Clear();
+
+            _blueWinnerRound.OnChange -= OnBlueWinnerRoundChange;
+            _yellowWinnerRound.OnChange -= OnYellowWinnerRoundChange;
+            _timerToWin.OnChange -= OnTimerToWinChange;
         }
         /// <summary>
         /// Полностью завершает игру, сбрасывает раунды и вызывает базовую реализацию

@@ -204,17 +204,19 @@ namespace General.Interface
                 return;
             }
             
-            int enemyCount = _playersEnemyTeam.Count;
-            int myCount = _playersMyTeam.Count;
+            // Синие стоят слева, красные справа
+            bool isMyTeamLeft = InterfaceManager.Instance.Character.Info.TeamType == TeamType.Blue;
+            int leftCount = isMyTeamLeft ? _playersMyTeam.Count : _playersEnemyTeam.Count;
+            int rightCount = isMyTeamLeft ? _playersEnemyTeam.Count : _playersMyTeam.Count;
             
             if (_textCountPlayersLeft != null)
             {
-                _textCountPlayersLeft.text = $"{enemyCount}{GeneralFunc.Instance.GetAddable(enemyCount)}";
+                _textCountPlayersLeft.text = $"{leftCount}{GeneralFunc.Instance.GetAddable(leftCount)}";
             }
             
             if (_textCountPlayersRight != null)
             {
-                _textCountPlayersRight.text = $"{myCount}{GeneralFunc.Instance.GetAddable(myCount)}";
+                _textCountPlayersRight.text = $"{rightCount}{GeneralFunc.Instance.GetAddable(rightCount)}";
             }
         }
         public void ChangeIndexCharacter(NetworkConnection connection, int index)

@@ -73,7 +73,7 @@ namespace General.Interface
                         _currentHoveredPlayer = enemy;
                         ShowPlayerInfo(enemy);
                     }
-                    else if (enemy == null)
+                    else if (enemy == null || enemy.GetTeam() != _enemy.GetTeam())
                     {
                         HidePlayerInfo();
                         _currentHoveredPlayer = null;
