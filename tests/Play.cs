@@ -5,10 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using FishNet.Managing.Timing;
 using Game.Enemy;
-using Game.Weapons.Shooting;
-using Game.Weapons.Shooting.Raycast;
 using General.Interface;
 using MasterServerToolkit.MasterServer;
 using Stubs;
@@ -87,6 +84,8 @@ namespace Tests
         /// <summary>The local player's body.</summary>
         public static Enemy Me => Bodies.Single(e => e.IsOwner);
 
+        public static string MyName => Me.GetComponentInChildren<NicknameView>().Nickname.Value;
+
         public static Enemy[] Bodies => UnityEngine.Object.FindObjectsOfType<Enemy>();
 
         /// <summary>`bot TEAM HERO`; the bot's body is put at the given place (the bot walks there).</summary>
@@ -105,17 +104,6 @@ namespace Tests
 
         /// <summary>A point ahead of the local player.</summary>
         public static Vector3 Ahead(float metres) => Me.transform.position + Me.transform.rotation * Vector3.forward * metres;
-
-        /// <summary>The bot's client fires its weapon in hand at the target with the damage it sends.</summary>
-        public static void BotShoots(Enemy bot, Enemy target, int damage)
-        {
-            var gun = bot.GetComponentsInChildren<RaycastGun>(true).First(w => w.GetType() == typeof(RaycastGun));
-            Vector3 from = bot.transform.position + Vector3.up * 1.1f;
-            Vector3 to = target.GetComponent<Collider>().bounds.center;
-            MethodInfo fire = typeof(WeaponShooting).GetMethod("Server_Attack", BindingFlags.NonPublic | BindingFlags.Instance);
-            NetSim.RunAsClient(bot.Owner, () => fire.Invoke(gun, new object[] { new PreciseTick(), from, (to - from).normalized, damage }));
-            Engine.Step(1);
-        }
 
         /// <summary>Turns to the object and walks forward onto it.</summary>
         public static void WalkTo(string name)

@@ -23,6 +23,10 @@ namespace Tests
             Do("wait 0.5");
             Assert.Equal(new[] { "0", " PLAYERS", "1", " PLAYER" },
                 new[] { "BlueCount", "BlueCountWord", "RedCount", "RedCountWord" }.Select(n => Texts(n).Single()));
+            Do("hover BlueButton");
+            Assert.True(Show().IndexOf("button BlueButton") > Show().IndexOf("button RedButton"), "the hovered button comes to the front");
+            Do("hover RedButton");
+            Assert.True(Show().IndexOf("button RedButton") > Show().IndexOf("button BlueButton"));
             Do("click BlueButton");
             Assert.True(Shown(Ui.Character));
             Assert.False(Shown(Ui.ChoseTeam));
@@ -38,18 +42,18 @@ namespace Tests
             Do("click GoButton", "wait 0.5");
             Assert.True(Shown(Ui.MainGame));
             Assert.Equal("150", Texts("HealthText").Single());
-            Assert.Equal("30 / 30", Texts("AmmoText").Single());
+            Assert.Empty(Texts("AmmoText"));
             Assert.Equal(TeamType.Blue, Me.GetTeam());
             Assert.True(Me.transform.position.z < -20f);
             Assert.Matches("^Player[0-9]{4}$", Texts("NicknameText").Single());
             Assert.Single(Object.FindObjectsOfType<PlayerViewCollector>());
             Assert.Single(Object.FindObjectsOfType<PlayerInfoTabCollector>());
 
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 7; i++)
             {
                 Bot("Blue", 0);
             }
-            Assert.Equal(6, Bodies.Select(b => b.transform.position).Distinct().Count());
+            Assert.Equal(8, Bodies.Select(b => b.transform.position).Distinct().Count());
         }
 
         [Fact]
@@ -86,7 +90,7 @@ namespace Tests
             Boot();
             EnterRoom(hero: "Sniper");
             Assert.Equal("5 / 5", Texts("AmmoText").Single());
-            Do("key 2");
+            Do("scroll 1");
             Assert.Equal("30 / 30", Texts("AmmoText").Single());
             Do("mouse 0 0");
             Assert.Equal("29 / 30", Texts("AmmoText").Single());
@@ -94,6 +98,8 @@ namespace Tests
             Assert.Equal("30 / 30", Texts("AmmoText").Single());
             Do("key 3");
             Assert.Equal("12 / 12", Texts("AmmoText").Single());
+            Do("scroll -1");
+            Assert.Equal("30 / 30", Texts("AmmoText").Single());
         }
 
         [Fact]
@@ -121,11 +127,12 @@ namespace Tests
 
             Boot();
             EnterRoom(hero: "Medic");
-            Enemy red = Bot("Red", 0, Ahead(5f));
-            BotShoots(red, Me, 50);
+            Enemy red = Bot("Red", 2, Ahead(5f));
+            Do("botfire Bot1 " + MyName);
+            Assert.Equal(110, Me.GetCurrentHealth());
             Do("key 2", "aim Bot1", "mouse 0 0", "wait 0.5");
-            Assert.True(red.GetCurrentHealth() < 200);
-            Assert.Equal(115, Me.GetCurrentHealth());
+            Assert.True(red.GetCurrentHealth() < 125);
+            Assert.Equal(125, Me.GetCurrentHealth());
             Assert.Contains(Object.FindObjectsOfType<DamageNumbersPro.DamageNumber>(), n => n.name == "DamageNumber(Clone)");
         }
 
@@ -137,12 +144,11 @@ namespace Tests
             Vector3 near = Ahead(5f);
             Enemy mate = Bot("Blue", 0, near);
             Enemy red = Bot("Red", 2, Ahead(20f));
-            BotShoots(red, mate, 100);
-            Do("aim Bot1", "mouse 0 2.5");
-            Assert.Equal(120, mate.GetCurrentHealth());
+            Do("botfire Bot2 Bot1", "aim Bot1", "mouse 0 2.5");
+            Assert.Equal(180, mate.GetCurrentHealth());
             mate.transform.position = Ahead(20f);
             Do("aim Bot1", "mouse 0 2.5");
-            Assert.Equal(120, mate.GetCurrentHealth());
+            Assert.Equal(180, mate.GetCurrentHealth());
 
             Transform cover = Object.FindObjectsOfType<Transform>().Where(t => t.name == "Cover")
                 .OrderBy(t => Vector3.Distance(t.position, Me.transform.position)).First();
@@ -150,10 +156,10 @@ namespace Tests
             behind.y = 0f;
             mate.transform.position = Me.transform.position + behind + behind.normalized * 2f;
             Do("aim Bot1", "mouse 0 2.5");
-            Assert.Equal(120, mate.GetCurrentHealth());
+            Assert.Equal(180, mate.GetCurrentHealth());
             mate.transform.position = near;
             Do("aim Bot1", "mouse 0 2.5");
-            Assert.True(mate.GetCurrentHealth() > 120);
+            Assert.True(mate.GetCurrentHealth() > 180);
         }
 
         [Fact]
@@ -176,11 +182,12 @@ namespace Tests
         {
             Boot();
             EnterRoom(hero: "Sniper");
-            Enemy bot = Bot("Red", 0, Ahead(5f));
-            BotShoots(bot, Me, 500);
+            Bot("Red", 2, Ahead(5f));
+            string fire = "botfire Bot1 " + MyName;
+            Do(fire, "wait 1.3", fire, "wait 1.3", fire, "wait 1.3", fire);
             Assert.True(Shown(Ui.InfoKill));
             Assert.Equal("Bot1", Texts("KillerName").Single());
-            Assert.Equal("200", Texts("KillerHealth").Single());
+            Assert.Equal("125", Texts("KillerHealth").Single());
             Engine.Wait(GeneralFunc.Instance.Const.TimeDelaySpawnPlayer + 0.5f);
             Assert.False(Shown(Ui.InfoKill));
             Assert.Equal(125, Me.GetCurrentHealth());
@@ -195,13 +202,13 @@ namespace Tests
             Boot();
             YG.YG2.saves.PlayerLevel = 26;
             EnterRoom();
-            Enemy red = Bot("Red", 0, Ahead(5f));
-            Enemy blue = Bot("Blue", 2, Ahead(1f));
-            BotShoots(blue, red, 500);
+            Bot("Red", 2, Ahead(5f));
+            Bot("Blue", 2, Ahead(1f));
+            Do("botfire Bot2 Bot1", "wait 1.3", "botfire Bot2 Bot1", "wait 1.3", "botfire Bot2 Bot1", "wait 1.3", "botfire Bot2 Bot1");
             Do("hold Tab 0.1");
             Assert.True(Shown(Ui.PlayerList));
             Assert.Equal(new[] { "2 PLAYERS", "1 PLAYER" }, Texts("LeftCount").Concat(Texts("RightCount")));
-            Assert.Equal(new[] { "Bot2", Me.GetComponentInChildren<NicknameView>().Nickname.Value, "Bot1" }, Texts("Name"));
+            Assert.Equal(new[] { "Bot2", MyName, "Bot1" }, Texts("Name"));
             Assert.Equal(new[] { "1", "26", "1" }, Texts("Level"));
             Assert.Equal(new[] { "1", "0", "0" }, Texts("Score"));
             Do("wait 0.1");
@@ -269,7 +276,9 @@ namespace Tests
             Do("click Building");
             Commands.Execute("click Terminal");
             Assert.Equal(new[] { "0", "1", "0" }, Texts("MapVotes"));
+            int from = Said.Length;
             Do("wait 20");
+            Assert.Single(Regex.Matches(Said.Substring(from), "Server_InitHealth: 200"));
             Assert.Equal(MatchMapType.Building, GameLoopManager.Instance.GetCurrentMap().Type);
             Assert.False(Object.FindObjectOfType<MatchViewVoteManager>().GetComponent<Canvas>().enabled);
             Do("hold Tab 0.1");
@@ -290,7 +299,6 @@ namespace Tests
             Assert.Equal("+20", Texts("RankAddedXP").Single());
             Assert.Equal(20, YG.YG2.saves.PlayerXP);
             Boot(restart: true);
-            Do("wait 0.1");
             Assert.Equal("20", Texts("RankXP").First());
             Assert.Equal("Neo", Texts("RankName").First());
         }

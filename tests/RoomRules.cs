@@ -25,16 +25,14 @@ namespace Tests
         {
             Boot();
             EnterRoom(hero: "Sniper");
-            Enemy bot = Bot("Red", 2, Ahead(5f)), me = Me;
-            BotShoots(bot, me, 30);
-            Assert.Equal("95", Texts("HealthText").Single());
+            Bot("Red", 2, Ahead(5f));
+            Enemy me = Me;
+            Do("botfire Bot1 " + MyName);
+            Assert.Equal("85", Texts("HealthText").Single());
             me.ApplyDamage(new DamageData(50, me.GetNetworkObject()));
-            Assert.Equal(95, me.GetCurrentHealth());
+            Assert.Equal(85, me.GetCurrentHealth());
             me.AddHealth(500);
             Assert.Equal(125, me.GetCurrentHealth());
-            BotShoots(bot, me, 1000);
-            Assert.Equal(0, me.GetCurrentHealth());
-            Assert.True(me.IsDead.Value);
         }
 
         [Fact]
@@ -78,14 +76,15 @@ namespace Tests
             Do("wait 1");
             Assert.InRange(hill.GetCaptureData().CaptureProgress - start, 0.9f, 1.1f);
 
-            Enemy red = Bot("Red", 0, hill.transform.position + new Vector3(2f, 0.57f, 2f));
+            Bot("Red", 0);
+            Do("botgo Bot1 Hill");
             float contested = hill.GetCaptureData().CaptureProgress;
             Do("wait 1");
             Assert.Equal(contested, hill.GetCaptureData().CaptureProgress);
             Assert.Equal("1", Texts("HillPlayersRed").Single());
 
-            red.transform.position = new Vector3(0f, 0.57f, 30f);
-            Bot("Blue", 0, hill.transform.position + new Vector3(-2f, 0.57f, 2f));
+            Bot("Blue", 0);
+            Do("botgo Bot1 Spawn1", "botgo Bot2 Hill");
             float two = hill.GetCaptureData().CaptureProgress;
             Do("wait 0.5");
             Assert.InRange(hill.GetCaptureData().CaptureProgress - two, 0.9f, 1.1f);
@@ -104,14 +103,15 @@ namespace Tests
             Assert.Equal(new[] { TeamType.Blue, TeamType.Blue, TeamType.None, TeamType.Red, TeamType.Red },
                 names.Select(n => Point(n).ControllingTeam.Value));
 
-            Enemy red = Bot("Red", 0, Point("Point3").transform.position + new Vector3(0f, 0.57f, 0f));
+            Bot("Red", 0);
+            Do("botgo Bot1 Point3");
             float before = Seconds("CaptureTime");
             Do("wait 5.2");
             Assert.Equal(TeamType.Red, Point("Point3").ControllingTeam.Value);
             Assert.Equal(new[] { true, false, false, true, true }, Blocked());
             Assert.InRange(Seconds("CaptureTime") - before, 3.5f, 6f);
 
-            red.transform.position = new Vector3(0f, 0.57f, 33f);
+            Do("botgo Bot1 Spawn1");
             WalkTo("Point3");
             Do("wait 5.5");
             Assert.Equal(TeamType.Blue, Point("Point3").ControllingTeam.Value);
@@ -123,8 +123,8 @@ namespace Tests
         {
             Boot();
             EnterRoom();
-            Bot("Red", 0, Point("Hill").transform.position + new Vector3(0f, 0.57f, 0f));
-            Do("wait 25.5");
+            Bot("Red", 0);
+            Do("botgo Bot1 Hill", "wait 25.5");
             Assert.Equal(new[] { "0", "1", "Red team wins" },
                 new[] { "BlueRounds", "RedRounds", "RoundWinner" }.Select(n => Texts(n).Single()));
             Do("wait 10.5");

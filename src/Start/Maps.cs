@@ -97,9 +97,9 @@ namespace Start
             var points = new List<Transform>();
             for (int row = 0; row < 2; row++)
             {
-                for (int x = -1; x <= 1; x++)
+                for (int x = 0; x < 4; x++)
                 {
-                    var position = new Vector3(x * 3f, 0.57f, middle + side * row * 4f);
+                    var position = new Vector3((x - 1.5f) * 3f, 0.57f, middle + side * row * 4f);
                     points.Add(Node("Spawn" + (points.Count + 1), area, position).transform);
                 }
             }

@@ -38,9 +38,9 @@ namespace Start
             Stubs.Engine.RegisterScene("Client", ClientScene.Build);
             RoomScene.Register();
 
-            // As in Unity, the scene is there once the next frame has run.
+            // As in Unity, the scene is built at the end of the next frame and its objects start in the one after.
             SceneManager.LoadScene("Client");
-            Stubs.Engine.Step(1);
+            Stubs.Engine.Step(2);
         }
     }
 }

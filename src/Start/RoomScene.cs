@@ -21,13 +21,15 @@ namespace Start
     public static class RoomScene
     {
         /// <summary>
-        /// Registers the scene and the start's room commands, `aim` and `bot`.
+        /// Registers the scene and the start's room commands, `aim`, `bot`, `botgo` and `botfire`.
         /// </summary>
         public static void Register()
         {
             Engine.RegisterScene("Room", Build);
             Commands.Register("aim", Aim);
             Commands.Register("bot", BotClient.Join);
+            Commands.Register("botgo", BotClient.Go);
+            Commands.Register("botfire", BotClient.Fire);
         }
 
         public static void Build()
@@ -147,8 +149,7 @@ namespace Start
         private static void Aim(string[] args)
         {
             string name = args.Length > 0 ? args[0] : "";
-            // Objects of the world only: the HUD has cells named like the capture points.
-            Transform target = Array.Find(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == name && !(t is RectTransform));
+            Transform target = WorldObject(name);
             ExamplePlayerNetworked player = Array.Find(UnityEngine.Object.FindObjectsOfType<ExamplePlayerNetworked>(), p => p.IsOwner);
 
             if (target == null || player == null)
@@ -157,16 +158,31 @@ namespace Start
                 return;
             }
 
-            var bootstrap = player.GetComponent<BootstrapPlayer>();
-            var eyes = (Transform)Inspector.Get(bootstrap, "_parentSetCamera");
+            Turn(player.transform, target);
+            Engine.Step(1);
+        }
+
+        /// <summary>
+        /// The object of the world named so: the HUD has cells named like the capture points.
+        /// </summary>
+        public static Transform WorldObject(string name)
+        {
+            return Array.Find(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == name && !(t is RectTransform));
+        }
+
+        /// <summary>
+        /// Turns a player's body (yaw) and the eyes its camera hangs on (pitch) onto the target.
+        /// </summary>
+        public static void Turn(Transform player, Transform target)
+        {
+            var eyes = (Transform)Inspector.Get(player.GetComponent<BootstrapPlayer>(), "_parentSetCamera");
             var collider = target.GetComponent<Collider>();
             Vector3 look = (collider != null ? collider.bounds.center : target.position) - eyes.position;
 
             float yaw = MathF.Atan2(look.x, look.z) * 180f / MathF.PI;
             float pitch = -MathF.Atan2(look.y, MathF.Sqrt(look.x * look.x + look.z * look.z)) * 180f / MathF.PI;
-            player.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
+            player.rotation = Quaternion.Euler(0f, yaw, 0f);
             eyes.localRotation = Quaternion.Euler(pitch, 0f, 0f);
-            Engine.Step(1);
         }
     }
 }

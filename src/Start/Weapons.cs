@@ -41,6 +41,7 @@ namespace Start
         {
             var ray = Gun<RaycastGun_HealingRay>("HealingRay", new Vector2Int(0, 0), 0.1f, 30);
             return Set(ray,
+                ("_ammoPerShot", 0),
                 ("_healingValue", 10),
                 ("_healingMaxDistance", 12f),
                 ("_healingParticle", Particles("HealingBeam", ray.transform)),

@@ -144,14 +144,14 @@ namespace DG.Tweening
             DOTween.Make(target, () => new[] { target.anchoredPosition.x, target.anchoredPosition.y },
                 v => target.anchoredPosition = new Vector2(v[0], v[1]), duration, endValue.x, endValue.y);
 
-        /// <summary>Writes endValue over the text's old characters, left to right.</summary>
+        /// <summary>Writes endValue over the text's old characters, left to right; ends at exactly endValue.</summary>
         public static Tweener DOText(this Text target, string endValue, float duration)
         {
             string old = "";
             return DOTween.Make(target, () => { old = target.text ?? ""; return new[] { 0f }; }, v =>
             {
                 int n = Math.Clamp((int)Math.Round(v[0] * endValue.Length), 0, endValue.Length);
-                target.text = endValue.Substring(0, n) + (old.Length > n ? old.Substring(n) : "");
+                target.text = v[0] >= 1f ? endValue : endValue.Substring(0, n) + (old.Length > n ? old.Substring(n) : "");
             }, duration, 1f);
         }
     }

@@ -5,7 +5,8 @@ using Stubs;
 
 namespace FishNet
 {
-    /// <summary>The managers of the one simulated room; Is*Started answer for the running context (DESIGN.md).</summary>
+    /// <summary>The managers of the one simulated room; Is*Started answer for the running context
+    /// (LoopContext: 0 shared, 1 server, 2 client).</summary>
     public static class InstanceFinder
     {
         public static NetworkManager NetworkManager => UnityEngine.Object.FindObjectOfType<NetworkManager>();

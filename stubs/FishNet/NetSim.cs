@@ -1,4 +1,4 @@
-// Stand-in support for FishNet: the one process's room server, local client and simulated remote clients (DESIGN.md).
+// Stand-in support for FishNet: the one process's room server, local client and simulated remote clients.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,7 @@ using UnityEngine;
 namespace Stubs
 {
     /// <summary>
-    /// The room server and the local player's client share this process ("merged world", DESIGN.md). Remote clients
+    /// The room server and the local player's client share this process (a "merged world": one copy of each object serves both). Remote clients
     /// are simulated: ConnectRemoteClient joins one, RunAsClient runs code as it (its ServerRpcs count as sent by it).
     /// </summary>
     public static class NetSim

@@ -12,6 +12,7 @@ namespace FishNet.CodeGenerating
     /// <c>prev = Enter(this, "Type.Method", kind, flags, ref conn)</c>: below 0 the body is skipped (default
     /// result), else it runs in the context Enter set and <c>Exit(prev)</c> restores the caller's context.
     /// kind: 1 ServerRpc, 2 ObserversRpc, 3 TargetRpc, 4 Server, 5 Client. flags: 1 RequireOwnership, 2 ExcludeOwner.
+    /// A ServerRpc or [Client] method called in the server's context is dropped: the room is a dedicated server.
     /// conn: a ServerRpc's trailing NetworkConnection (filled with the caller when null), a TargetRpc's target.
     /// Observers/Target RPC bodies run as the local client even inside NetSim.RunAsClient (prev then has bit 4 set).
     /// </summary>
@@ -50,6 +51,8 @@ namespace FishNet.CodeGenerating
                     LoopContext.Current = 1;
                     return prev;
                 default:
+                    if (prev == 1)
+                        return Drop($"{name} not run: the client is not active on this side.");
                     LoopContext.Current = 2;
                     return prev;
             }

@@ -9,7 +9,8 @@ using UnityEngine;
 namespace FishNet.Object
 {
     /// <summary>A component of a NetworkObject's hierarchy. A spawned object lives on both sides, so the
-    /// Is*Initialized/Is*Started flags are all true once it is spawned; IsOwner means owned by the local client.</summary>
+    /// Is*Initialized/Is*Started flags are all true once it is spawned; IsOwner means owned by the local client, or in the client context by the
+    /// simulated client NetSim.RunAsClient runs the code as.</summary>
     public abstract class NetworkBehaviour : MonoBehaviour
     {
         [NonSerialized]
@@ -34,7 +35,9 @@ namespace FishNet.Object
         public bool IsClientInitialized => IsSpawned;
         public bool IsServerStarted => IsSpawned;
         public bool IsClientStarted => IsSpawned;
-        public bool IsOwner => NetSim.Client.Connection.IsValid && Owner == NetSim.Client.Connection;
+        public bool IsOwner => LoopContext.Current == 2 && NetSim.Sender != null
+            ? Owner == NetSim.Sender
+            : NetSim.Client.Connection.IsValid && Owner == NetSim.Client.Connection;
         public NetworkConnection Owner => NetworkObject != null ? NetworkObject.Owner : NetSim.Empty;
 
         public bool GetIsNetworked() => NetworkObject != null;

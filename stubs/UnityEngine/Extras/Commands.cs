@@ -1,4 +1,4 @@
-// Stand-in driver for the player's keyboard, mouse and screen (namespace Stubs): the typed commands of DESIGN.md,
+// Stand-in driver for the player's keyboard, mouse and screen (namespace Stubs): the typed commands of the README,
 // fed to the Unity stand-in's Input and UI. Also hooks the extras (input, particles, physics) into the player loop.
 using System;
 using System.Collections.Generic;
@@ -8,6 +8,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Stubs
@@ -16,6 +17,7 @@ namespace Stubs
     {
         private static readonly Dictionary<string, Action<string[]>> _registered = new Dictionary<string, Action<string[]>>();
         private static readonly List<KeyCode> _held = new List<KeyCode>();
+        private static Transform _hovered;
 
 #pragma warning disable CA2255
         [ModuleInitializer]
@@ -25,7 +27,7 @@ namespace Stubs
             Engine.OnFrameStart += Input.FrameStart;
             Engine.OnPhysics += ParticleSystem.Step;
             Engine.OnPhysics += Physics.Step;
-            Engine.OnReset += () => { _held.Clear(); Input.Reset(); ParticleSystem.Reset(); Physics.Reset(); Cursor.Reset(); UnityEngine.Random.Reset(); };
+            Engine.OnReset += () => { _held.Clear(); _hovered = null; Input.Reset(); ParticleSystem.Reset(); Physics.Reset(); Cursor.Reset(); UnityEngine.Random.Reset(); };
         }
 
         // The handler gets the words after the command's name.
@@ -78,6 +80,21 @@ namespace Stubs
                         Engine.Wait(Num(args, 2));
                         Input.SetAxis("Horizontal", 0);
                         Input.SetAxis("Vertical", 0);
+                        break;
+                    case "scroll":
+                        Input.NudgeAxis("Mouse ScrollWheel", Num(args, 0));
+                        Engine.Step(1);
+                        break;
+                    case "hover":
+                        Transform over = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => Named(t, Rest(line, 1)) && Shown(t, true))
+                            ?? throw new CommandError("no active object named " + Rest(line, 1));
+                        Transform left = _hovered;
+                        _hovered = over;
+                        InUi(() =>
+                        {
+                            if (left != null) foreach (IPointerExitHandler h in left.GetComponents<IPointerExitHandler>()) h.OnPointerExit(new PointerEventData());
+                            foreach (IPointerEnterHandler h in over.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(new PointerEventData());
+                        });
                         break;
                     case "look":
                         Input.NudgeAxis("Mouse X", Num(args, 0));

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UI (UnityEngine.UI, UnityEngine.Events, Canvas, CanvasGroup, RectTransform), for the game's code only.
+// Stand-in for Unity's UI (UnityEngine.UI, UnityEngine.Events, UnityEngine.EventSystems, Canvas, CanvasGroup, RectTransform),
+// for the game's code only.
 // UI is data: nothing is drawn; the typed commands read and press it.
 using System;
 using System.Collections.Generic;
@@ -32,6 +33,24 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void Invoke(T0 arg0) => Raise(d => ((UnityAction<T0>)d)(arg0));
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    // Raised by the typed command `hover`.
+    public class PointerEventData
+    {
+    }
+
+    public interface IPointerEnterHandler
+    {
+        void OnPointerEnter(PointerEventData eventData);
+    }
+
+    public interface IPointerExitHandler
+    {
+        void OnPointerExit(PointerEventData eventData);
     }
 }
 

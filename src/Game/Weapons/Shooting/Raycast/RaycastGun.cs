@@ -86,11 +86,21 @@ namespace Game.Weapons.Shooting.Raycast
             UpdateAmmoUi();
         }
 
+        /// <summary>
+        /// A gun that spends no ammo (the healing ray) shows none.
+        /// </summary>
         public override void UpdateAmmoUi()
         {
             if (IsClientStarted && _ammoInterface != null)
             {
-                _ammoInterface.Set(CurrentAmmo, MaxAmmo);
+                if (_ammoPerShot == 0)
+                {
+                    _ammoInterface.Set();
+                }
+                else
+                {
+                    _ammoInterface.Set(CurrentAmmo, MaxAmmo);
+                }
             }
         }
 
