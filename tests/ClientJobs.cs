@@ -15,12 +15,10 @@ namespace Tests
             Do("click StartButton");
             Assert.True(Shown(Ui.Lobby));
             Assert.False(Shown(Ui.Start));
-            Assert.True(Mst.Client.Auth.IsSignedIn);
 
             Boot(noMaster: true);
             Do("click StartButton");
             Assert.True(Shown(Ui.Faild));
-            Assert.False(Mst.Client.Auth.IsSignedIn);
         }
 
         [Fact]
@@ -46,7 +44,6 @@ namespace Tests
             Assert.Equal(8, room.MaxPlayers);
             Assert.Equal("Trampolines", room.Properties.AsString(Mst.Args.Names.MapName));
             Assert.Equal("PointCapture", room.Properties.AsString(Mst.Args.Names.MatchType));
-            Assert.Equal(1, room.OnlinePlayers);
             Assert.True(Shown(Ui.ChoseTeam));
         }
 

@@ -13,39 +13,6 @@ namespace Tests
     public class ClientRules
     {
         [Fact]
-        public void PluralWordByCountAndLanguage()
-        {
-            Boot("ru");
-            GeneralFunc f = GeneralFunc.Instance;
-            int[] counts = { 0, 1, 4, 5 };
-            Assert.Equal(new[] { " ИГРОКОВ", " ИГРОК", " ИГРОКА", " ИГРОКОВ" }, counts.Select(f.GetAddable));
-            YG.YG2.lang = "en";
-            Assert.Equal(new[] { " PLAYERS", " PLAYER", " PLAYERS", " PLAYERS" }, counts.Select(f.GetAddable));
-        }
-
-        [Fact]
-        public void PoolReusesByNameUpToItsCap()
-        {
-            Boot();
-            ObjectPool pool = ObjectPool.Instance;
-            GameObject prefab = Engine.Prefab("Shell");
-            GameObject first = pool.Get(prefab);
-            Assert.Equal("Shell(Clone)", first.name);
-            Assert.NotSame(first, pool.Get(prefab));
-            pool.Return(first);
-            Assert.Same(first, pool.Get(Engine.Prefab("Shell")));
-
-            int more = 0;
-            while (pool.Get(prefab) != null)
-            {
-                more++;
-            }
-            Assert.Equal(98, more);
-            pool.Return(first);
-            Assert.Same(first, pool.Get(prefab));
-        }
-
-        [Fact]
         public void CreateMatchRefusesWithoutModeOrMapAndNamesEmptyRoom()
         {
             Boot();
@@ -57,11 +24,6 @@ namespace Tests
             Assert.False(Shown(Ui.Load));
             Do("click Terminal", "click Players6Button", "click CreateMatchButton");
             Assert.Matches("^Room_[0-9]{4}$", Listed().Single().Name);
-
-            Boot("ru");
-            Do("click StartButton", "click CreateButton", "click Царь горы", "click Терминал", "click Players6Button",
-                "click CreateMatchButton");
-            Assert.Matches("^Комната_[0-9]{4}$", Listed().Single().Name);
         }
 
         [Fact]

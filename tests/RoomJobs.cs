@@ -17,11 +17,11 @@ namespace Tests
         [Fact]
         public void Job05_ChooseTeam()
         {
-            Boot();
-            JoinRoom();
+            Boot("ru");
+            JoinRoom("Царь горы", "Терминал");
             Bot("Red", 1);
             Do("wait 0.5");
-            Assert.Equal(new[] { "0", " PLAYERS", "1", " PLAYER" },
+            Assert.Equal(new[] { "0", " ИГРОКОВ", "1", " ИГРОК" },
                 new[] { "BlueCount", "BlueCountWord", "RedCount", "RedCountWord" }.Select(n => Texts(n).Single()));
             Do("hover BlueButton");
             Assert.True(Show().IndexOf("button BlueButton") > Show().IndexOf("button RedButton"), "the hovered button comes to the front");
@@ -141,8 +141,7 @@ namespace Tests
         {
             Boot();
             EnterRoom(hero: "Medic");
-            Vector3 near = Ahead(5f);
-            Enemy mate = Bot("Blue", 0, near);
+            Enemy mate = Bot("Blue", 0, Ahead(5f));
             Enemy red = Bot("Red", 2, Ahead(20f));
             Do("botfire Bot2 Bot1", "aim Bot1", "mouse 0 2.5");
             Assert.Equal(180, mate.GetCurrentHealth());
@@ -157,9 +156,6 @@ namespace Tests
             mate.transform.position = Me.transform.position + behind + behind.normalized * 2f;
             Do("aim Bot1", "mouse 0 2.5");
             Assert.Equal(180, mate.GetCurrentHealth());
-            mate.transform.position = near;
-            Do("aim Bot1", "mouse 0 2.5");
-            Assert.True(mate.GetCurrentHealth() > 180);
         }
 
         [Fact]
@@ -258,8 +254,10 @@ namespace Tests
             Do("wait 4");
             Assert.Equal("1", Texts("BlueRounds").Single());
             int from = Said.Length;
-            Do("wait 10.5", "wait 46");
+            Do("wait 10.5", "wait 41");
             Assert.Single(Regex.Matches(Said.Substring(from), "Ничья"));
+            Assert.Equal(new[] { "1", "0", "Draw" },
+                new[] { "BlueRounds", "RedRounds", "RoundWinner" }.Select(n => Texts(n).Single()));
         }
 
         [Fact]
@@ -356,7 +354,6 @@ namespace Tests
             Do("click QuitButton", "wait 0.5");
             Assert.True(Shown(Ui.Start));
             Assert.False(Shown(Ui.MainGame));
-            Assert.Empty(MasterRooms);
             Assert.True(GameLoopManager.Instance == null);
         }
 

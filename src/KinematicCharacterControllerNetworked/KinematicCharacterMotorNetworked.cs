@@ -8,8 +8,8 @@ namespace KinematicCharacterControllerNetworked
     /// </summary>
     public class KinematicCharacterMotorNetworked : MonoBehaviour
     {
-        private const float SkinWidth = 0.02f;
-        private const float GroundSnapDistance = 0.3f;
+        private const float SKIN_WIDTH = 0.02f;
+        private const float GROUND_SNAP_DISTANCE = 0.3f;
 
         [SerializeField] private CapsuleCollider _capsule;
 
@@ -36,7 +36,7 @@ namespace KinematicCharacterControllerNetworked
             float halfHeight = _capsule.height * 0.5f;
             Vector3 center = GetCenter();
             float fall = Mathf.Max(0f, -velocity.y * deltaTime);
-            float snap = IsGrounded ? GroundSnapDistance : 0f;
+            float snap = IsGrounded ? GROUND_SNAP_DISTANCE : 0f;
 
             if (velocity.y <= 0f && Cast(center, Vector3.down, halfHeight + fall + snap, out RaycastHit ground))
             {
@@ -50,7 +50,7 @@ namespace KinematicCharacterControllerNetworked
             float rise = velocity.y * deltaTime;
             if (rise > 0f && Cast(center, Vector3.up, halfHeight + rise, out RaycastHit ceiling))
             {
-                rise = Mathf.Max(0f, ceiling.distance - halfHeight - SkinWidth);
+                rise = Mathf.Max(0f, ceiling.distance - halfHeight - SKIN_WIDTH);
                 velocity.y = 0f;
             }
 
@@ -68,13 +68,13 @@ namespace KinematicCharacterControllerNetworked
                 float distance = delta.magnitude;
                 Vector3 direction = delta / distance;
 
-                if (!CastBody(direction, distance + _capsule.radius + SkinWidth, out RaycastHit hit))
+                if (!CastBody(direction, distance + _capsule.radius + SKIN_WIDTH, out RaycastHit hit))
                 {
                     transform.position += delta;
                     break;
                 }
 
-                float free = Mathf.Clamp(hit.distance - _capsule.radius - SkinWidth, 0f, distance);
+                float free = Mathf.Clamp(hit.distance - _capsule.radius - SKIN_WIDTH, 0f, distance);
                 transform.position += direction * free;
                 delta -= direction * free;
                 delta -= hit.normal * Vector3.Dot(delta, hit.normal);

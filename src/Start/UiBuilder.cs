@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using General.Interface;
 using Stubs;
 using UnityEngine;
@@ -33,18 +32,12 @@ namespace Start
         /// </summary>
         public static object Part(object target, string member)
         {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             object part = Inspector.Get(target, member);
 
-            for (Type type = target.GetType(); part == null && type != null; type = type.BaseType)
+            if (part == null)
             {
-                FieldInfo field = type.GetField(member, flags) ?? type.GetField("<" + member + ">k__BackingField", flags);
-
-                if (field != null)
-                {
-                    part = Activator.CreateInstance(field.FieldType, true);
-                    field.SetValue(target, part);
-                }
+                part = Activator.CreateInstance(Inspector.Field(target, member).FieldType, true);
+                Inspector.Set(target, member, part);
             }
 
             return part;
@@ -127,7 +120,6 @@ namespace Start
         {
             GameObject node = Node(name, parent);
             var button = node.AddComponent<Button>();
-            button.targetGraphic = node.AddComponent<Image>();
 
             if (!string.IsNullOrEmpty(label))
             {
@@ -145,7 +137,6 @@ namespace Start
         public static InputField Field(string name, Transform parent)
         {
             GameObject node = Node(name, parent);
-            node.AddComponent<Image>();
             var field = node.AddComponent<InputField>();
             field.textComponent = Text("Text", node.transform);
             return field;

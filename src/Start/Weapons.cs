@@ -134,14 +134,10 @@ namespace Start
             T projectile = prefab.AddComponent<T>();
             prefab.AddComponent<SphereCollider>().radius = 0.2f;
 
-            var body = prefab.GetComponent<Rigidbody>();
-            body.isKinematic = true;
-            body.useGravity = false;
-
             return Set(projectile,
                 ("_disposeType", ProjectileDisposeType.OnAnyCollision),
                 ("_moveRate", speed),
-                ("_rigidbody", body));
+                ("_rigidbody", prefab.GetComponent<Rigidbody>()));
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Linear, InQuad, OutQuad, InOutQuad, OutBack }
+    public enum Ease { OutQuad, OutBack }
 
     /// <summary>
     /// Plays at once and advances on the player loop (Engine.OnTimers) by Time.deltaTime. Starts from the target's
@@ -34,9 +34,6 @@ namespace DG.Tweening
             Start ??= Get();
             float e = Ease switch
             {
-                Ease.Linear => p,
-                Ease.InQuad => p * p,
-                Ease.InOutQuad => p < 0.5f ? 2 * p * p : -1 + (4 - 2 * p) * p,
                 Ease.OutBack => (p - 1) * (p - 1) * (2.70158f * (p - 1) + 1.70158f) + 1,
                 _ => p * (2 - p)
             };

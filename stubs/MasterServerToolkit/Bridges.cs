@@ -25,8 +25,7 @@ namespace MasterServerToolkit.Bridges
         /// <summary>Registers a room with these options (one master here, so no region).</summary>
         public void CreateNewRoom(string regionName, MstProperties options, Action failCallback)
         {
-            if (!Mst.Connected || string.IsNullOrEmpty(options.AsString(Mst.Args.Names.RoomName))
-                || string.IsNullOrEmpty(options.AsString(Mst.Args.Names.MatchType)))
+            if (!Mst.Connected)
             {
                 Debug.LogError("Master: room not created");
                 failCallback?.Invoke();

@@ -1,5 +1,4 @@
 // Stand-in for FIMSpace's Ragdoll Animator 2 (FIMSpace.FProceduralAnimation), for the game's code only.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace FIMSpace.FProceduralAnimation
@@ -9,15 +8,12 @@ namespace FIMSpace.FProceduralAnimation
         public RagdollHandler Handler { get; } = new RagdollHandler();
     }
 
-    /// <summary>Keeps the fall state and the impacts it is given; no bones are simulated.</summary>
+    /// <summary>No bones are simulated: the fall state and impacts are taken and dropped.</summary>
     public class RagdollHandler
     {
         public enum EAnimatingMode { Standing, Falling }
 
-        public EAnimatingMode AnimatingMode { get; private set; } = EAnimatingMode.Standing;
-        public List<(Vector3 Power, float Duration)> Impacts { get; } = new List<(Vector3, float)>();
-
-        public void User_SwitchFallState(EAnimatingMode mode) => AnimatingMode = mode;
-        public void User_AddAllBonesImpact(Vector3 power, float duration) => Impacts.Add((power, duration));
+        public void User_SwitchFallState(EAnimatingMode mode) { }
+        public void User_AddAllBonesImpact(Vector3 power, float duration) { }
     }
 }

@@ -16,12 +16,11 @@ namespace Game.Loop
         }
 
         /// <summary>
-        /// Returns the option's text when it names a value of T, otherwise defaultValue.
+        /// Returns the option's text (the name of a value of T), or defaultValue when the room has none.
         /// </summary>
         public string GetEnum<T>(string key, string defaultValue) where T : struct, Enum
         {
-            string value = _roomServerManager.RoomOptions.AsString(key, defaultValue);
-            return Enum.TryParse(value, out T _) ? value : defaultValue;
+            return _roomServerManager.RoomOptions.AsString(key, defaultValue);
         }
     }
 }

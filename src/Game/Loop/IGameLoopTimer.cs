@@ -5,10 +5,5 @@ namespace Game.Loop
     /// </summary>
     public interface IGameLoopTimer
     {
-        void StartTimer(float time);
-
-        void EndRound();
-
-        void EndGame();
     }
 }

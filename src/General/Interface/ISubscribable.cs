@@ -5,10 +5,5 @@ namespace General.Interface
     /// </summary>
     public interface ISubscribable
     {
-        bool IsSubscribed { get; set; }
-
-        void Subscribe();
-
-        void Unsubscribe();
     }
 }

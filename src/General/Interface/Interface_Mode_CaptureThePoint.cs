@@ -23,15 +23,9 @@ namespace General.Interface
 
         public void UpdateCapturePointsUIFromInfo(List<CapturePointInfo> infos)
         {
-            for (int i = 0; i < _cells.Length; i++)
+            for (int i = 0; i < infos.Count; i++)
             {
-                bool hasPoint = i < infos.Count;
-                _cells[i].SetActive(hasPoint);
-
-                if (hasPoint)
-                {
-                    _cells[i].Set(infos[i]);
-                }
+                _cells[i].Set(infos[i]);
             }
         }
 
@@ -49,11 +43,6 @@ namespace General.Interface
             [SerializeField] private Image _background;
             [SerializeField] private Image _progress;
             [SerializeField] private GameObject _blocked;
-
-            public void SetActive(bool active)
-            {
-                _background.gameObject.SetActive(active);
-            }
 
             public void Set(CapturePointInfo info)
             {

@@ -14,7 +14,6 @@ namespace KinematicCharacterControllerNetworked.Examples
     public class ExamplePlayerNetworked : NetworkBehaviour
     {
         [SerializeField] private ExampleCharacterControllerNetworked _character;
-        [SerializeField] private float _rotationSpeed = 1f;
         [SerializeField] private float _scopeRotationMultiplier = 0.3f;
         [SerializeField] private float _maxPitch = 85f;
 
@@ -77,7 +76,7 @@ namespace KinematicCharacterControllerNetworked.Examples
 
             if (_stateHandler.CanRotate)
             {
-                float speed = _rotationSpeed * InterfaceManager.Instance.Setting.MouseSensitivity;
+                float speed = InterfaceManager.Instance.Setting.MouseSensitivity;
                 if (_inScope)
                     speed *= _scopeRotationMultiplier;
 

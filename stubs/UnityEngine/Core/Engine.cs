@@ -357,7 +357,7 @@ namespace Stubs
     {
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        static FieldInfo Field(object target, string member)
+        public static FieldInfo Field(object target, string member)
         {
             for (Type t = target.GetType(); t != null; t = t.BaseType)
             {

@@ -27,7 +27,7 @@ namespace Stubs
             Engine.OnFrameStart += Input.FrameStart;
             Engine.OnPhysics += ParticleSystem.Step;
             Engine.OnPhysics += Physics.Step;
-            Engine.OnReset += () => { _held.Clear(); _hovered = null; Input.Reset(); ParticleSystem.Reset(); Physics.Reset(); Cursor.Reset(); UnityEngine.Random.Reset(); };
+            Engine.OnReset += () => { _held.Clear(); _hovered = null; Input.Reset(); ParticleSystem.Reset(); Physics.Reset(); Cursor.Reset(); };
         }
 
         // The handler gets the words after the command's name.

@@ -222,8 +222,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        private static System.Random _rng = new System.Random();
-        internal static void Reset() => _rng = new System.Random();
+        private static readonly System.Random _rng = new System.Random();
         public static float value => (float)_rng.NextDouble();
         public static int Range(int min, int max) => max > min ? _rng.Next(min, max) : min;
     }

@@ -52,17 +52,15 @@ namespace UnityEngine
     }
 
     // Kept as state: the state last played, the float parameters and the triggers set.
+    // Nothing is animated: the calls are taken and dropped.
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-        private readonly HashSet<string> _triggers = new HashSet<string>();
-        private string _state;
-        public void Play(string stateName) => _state = stateName;
-        public void SetFloat(string name, float value) => _floats[name] = value;
-        public void SetTrigger(string name) => _triggers.Add(name);
+        public void Play(string stateName) { }
+        public void SetFloat(string name, float value) { }
+        public void SetTrigger(string name) { }
     }
 
-    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
+    public enum ParticleSystemStopAction { None = 0, Callback = 3 }
 
     public class ParticleSystem : Component
     {
@@ -122,9 +120,7 @@ namespace UnityEngine
             {
                 _stopped.Remove(p);
                 if (p == null || p._playing) continue;
-                if (p.m_StopAction == ParticleSystemStopAction.Callback) Stubs.Engine.Send(p.gameObject, "OnParticleSystemStopped");
-                else if (p.m_StopAction == ParticleSystemStopAction.Disable) p.gameObject.SetActive(false);
-                else if (p.m_StopAction == ParticleSystemStopAction.Destroy) Object.Destroy(p.gameObject);
+                Stubs.Engine.Send(p.gameObject, "OnParticleSystemStopped");
             }
         }
 

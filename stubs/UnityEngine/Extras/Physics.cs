@@ -64,10 +64,6 @@ namespace UnityEngine
     // Kept values only; nothing is simulated.
     public class Rigidbody : Component
     {
-        [SerializeField] private bool m_IsKinematic;
-        [SerializeField] private bool m_UseGravity = true;
-        public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
-        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
     }

@@ -98,9 +98,7 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour
     {
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private Graphic m_TargetGraphic;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
         public bool IsInteractable() => m_Interactable;
     }
 

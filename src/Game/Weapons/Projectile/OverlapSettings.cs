@@ -12,7 +12,6 @@ namespace Game.Weapons.Projectile
     {
         [SerializeField] private Transform _point;
         [SerializeField] private float _radius = 2.8f;
-        [SerializeField] private bool _drawGizmos = true;
 
         private readonly List<Collider> _found = new List<Collider>();
 
@@ -31,9 +30,6 @@ namespace Game.Weapons.Projectile
 
         public void TryDrawGizmos()
         {
-            if (!_drawGizmos || _point == null)
-                return;
-
             Gizmos.color = Color.yellow;
             Gizmos.DrawWireSphere(_point.position, _radius);
         }

@@ -111,10 +111,7 @@ namespace Game.Weapons.Shooting.Raycast
 
         public override void PrepareReload()
         {
-            if (NeedReload())
-            {
-                StartCoroutine(ReloadCoroutine());
-            }
+            StartCoroutine(ReloadCoroutine());
         }
 
         private IEnumerator ReloadCoroutine()
