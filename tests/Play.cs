@@ -105,6 +105,19 @@ namespace Tests
         /// <summary>A point ahead of the local player.</summary>
         public static Vector3 Ahead(float metres) => Me.transform.position + Me.transform.rotation * Vector3.forward * metres;
 
+        /// <summary>`botfire BOT TARGET` the given times, waiting for the Sniper's rifle between shots.</summary>
+        public static void BotFires(string bot, string target, int shots)
+        {
+            for (int i = 0; i < shots; i++)
+            {
+                if (i > 0)
+                {
+                    Do("wait 1.3");
+                }
+                Do("botfire " + bot + " " + target);
+            }
+        }
+
         /// <summary>Turns to the object and walks forward onto it.</summary>
         public static void WalkTo(string name)
         {

@@ -179,8 +179,7 @@ namespace Tests
             Boot();
             EnterRoom(hero: "Sniper");
             Bot("Red", 2, Ahead(5f));
-            string fire = "botfire Bot1 " + MyName;
-            Do(fire, "wait 1.3", fire, "wait 1.3", fire, "wait 1.3", fire);
+            BotFires("Bot1", MyName, 4);
             Assert.True(Shown(Ui.InfoKill));
             Assert.Equal("Bot1", Texts("KillerName").Single());
             Assert.Equal("125", Texts("KillerHealth").Single());
@@ -200,7 +199,7 @@ namespace Tests
             EnterRoom();
             Bot("Red", 2, Ahead(5f));
             Bot("Blue", 2, Ahead(1f));
-            Do("botfire Bot2 Bot1", "wait 1.3", "botfire Bot2 Bot1", "wait 1.3", "botfire Bot2 Bot1", "wait 1.3", "botfire Bot2 Bot1");
+            BotFires("Bot2", "Bot1", 4);
             Do("hold Tab 0.1");
             Assert.True(Shown(Ui.PlayerList));
             Assert.Equal(new[] { "2 PLAYERS", "1 PLAYER" }, Texts("LeftCount").Concat(Texts("RightCount")));

@@ -175,7 +175,7 @@ namespace Start
         /// </summary>
         public static void Turn(Transform player, Transform target)
         {
-            var eyes = (Transform)Inspector.Get(player.GetComponent<BootstrapPlayer>(), "_parentSetCamera");
+            Transform eyes = Eyes(player);
             var collider = target.GetComponent<Collider>();
             Vector3 look = (collider != null ? collider.bounds.center : target.position) - eyes.position;
 
@@ -183,6 +183,14 @@ namespace Start
             float pitch = -MathF.Atan2(look.y, MathF.Sqrt(look.x * look.x + look.z * look.z)) * 180f / MathF.PI;
             player.rotation = Quaternion.Euler(0f, yaw, 0f);
             eyes.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+        }
+
+        /// <summary>
+        /// Where the player's camera hangs: BootstrapPlayer puts it there.
+        /// </summary>
+        public static Transform Eyes(Transform player)
+        {
+            return (Transform)Inspector.Get(player.GetComponent<BootstrapPlayer>(), "_parentSetCamera");
         }
     }
 }

@@ -86,8 +86,9 @@ namespace Stubs
                         Engine.Step(1);
                         break;
                     case "hover":
-                        Transform over = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => Named(t, Rest(line, 1)) && Shown(t, true))
-                            ?? throw new CommandError("no active object named " + Rest(line, 1));
+                        string name = Rest(line, 1);
+                        Transform over = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => Named(t, name) && Shown(t, true))
+                            ?? throw new CommandError("no active object named " + name);
                         Transform left = _hovered;
                         _hovered = over;
                         InUi(() =>

@@ -51,7 +51,6 @@ namespace UnityEngine
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
     }
 
-    // Kept as state: the state last played, the float parameters and the triggers set.
     // Nothing is animated: the calls are taken and dropped.
     public class Animator : Behaviour
     {
