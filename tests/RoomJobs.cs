@@ -54,6 +54,7 @@ namespace Tests
                 Bot("Blue", 0);
             }
             Assert.Equal(8, Bodies.Select(b => b.transform.position).Distinct().Count());
+            Assert.DoesNotContain("already exists in the list", Said);
         }
 
         [Fact]
@@ -257,6 +258,14 @@ namespace Tests
             Assert.Single(Regex.Matches(Said.Substring(from), "Ничья"));
             Assert.Equal(new[] { "1", "0", "Draw" },
                 new[] { "BlueRounds", "RedRounds", "RoundWinner" }.Select(n => Texts(n).Single()));
+
+            Boot();
+            EnterRoom("Point Capture");
+            Bot("Red", 0);
+            Do("botgo Bot1 Point3", "wait 5.5", "botgo Bot1 Point2", "wait 3.5");
+            Assert.Single(Texts("Point1Locked"));
+            Do("wait 2");
+            Assert.Empty(Texts("Point1Locked"));
         }
 
         [Fact]

@@ -51,8 +51,7 @@ namespace Start
         public static Weapon HealingOrbLauncher()
         {
             var orb = Projectile<ProjectileCollisionScan_Healing>("HealingOrb", 15f);
-            // The orb flies in an arc: set on the prefab, as Initialize reads it before OnInitialize.
-            Set(orb, ("_healing", 15), ("_useArcTrajectory", true));
+            Set(orb, ("_healing", 15));
 
             return Launcher<ProjectileWeapon_Healing>("HealingOrbLauncher", new Vector2Int(20, 31), 0.6f, orb, "HealingHit");
         }

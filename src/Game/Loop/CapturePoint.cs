@@ -147,6 +147,8 @@ namespace Game.Loop
             if (_triggerEvent != null)
             {
                 _triggerEvent.CleanupDestroyedObjects();
+                _triggerEvent.OnTriggerEnterEvent -= OnEnter;
+                _triggerEvent.OnTriggerExitEvent -= OnExit;
             }
 
             Observer_ChangePawColor(_defaultPawColor, TeamType.None, IsBlocked.Value);

@@ -122,7 +122,7 @@ namespace Game.Loop
         }
 
         // RPC для отправки уже существующего игрока новому клиенту
-        [ObserversRpc(ExcludeServer = true)]
+        [TargetRpc]
         private void Observer_SendExistingPlayerToNewPlayer(NetworkConnection targetConnection, NetworkConnection existingPlayerConnection, GamePlayerData data, TeamType teamType)
         {
             if (InterfaceManager.Instance != null)
@@ -207,8 +207,9 @@ namespace Game.Loop
         }
         
         [Client, ServerRpc(RequireOwnership = false)]
-        public void RequestTeamChange(NetworkConnection connection, TeamType newTeamType)
+        public void RequestTeamChange(NetworkConnection connection, TeamType newTeamType, NetworkConnection sender = null)
         {
+            if (connection != sender) return;
             ChangePlayerTeam(connection, newTeamType);
         }
 
@@ -344,7 +345,7 @@ namespace Game.Loop
             }
         }
         
-        [ObserversRpc(ExcludeServer = true)]
+        [TargetRpc]
         private void Observer_OnPlayerScoreReceived(NetworkConnection connection, int score)
         {
             if (InterfaceManager.Instance != null && InterfaceManager.Instance.PlayerRank != null)

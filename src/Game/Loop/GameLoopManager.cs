@@ -57,7 +57,7 @@ namespace Game.Loop
             {
                 GetPropertyFromCommand();
                 MapList map = GetCurrentMap();
-                if (map != null)
+                if (map != null && map.Location.ModesManager != null)
                 {
                     GameLoop_Timer.Instance.OnMapSwitch(map.Location.ModesManager.TimePrepare);
                 }
@@ -102,7 +102,7 @@ namespace Game.Loop
         public void HideVoteMap(MatchMapType winnerMap)
         {
             MapList currentMap = GetCurrentMap();
-            ModesManager_Base modesManager = currentMap.Location.ModesManager;
+            ModesManager_Base modesManager = currentMap?.Location.ModesManager;
             if (modesManager != null)
             {
                 modesManager.EndGame();
@@ -118,7 +118,7 @@ namespace Game.Loop
             OnMapChanged();
             
             MapList mapList = GetCurrentMap();
-            ModesManager_Base modesManager2 = mapList.Location.ModesManager;
+            ModesManager_Base modesManager2 = mapList?.Location.ModesManager;
             if (modesManager2 != null)
             {
                 GameLoop_Timer.Instance.OnMapSwitch(modesManager2.TimePrepare);
@@ -135,7 +135,7 @@ namespace Game.Loop
         public void OnRoundEnd()
         {
             MapList map = GetCurrentMap();
-            ModesManager_Base modesManager = map.Location.ModesManager;
+            ModesManager_Base modesManager = map?.Location.ModesManager;
             if (modesManager != null)
             {
                 GameLoop_Timer.Instance.EndRound();

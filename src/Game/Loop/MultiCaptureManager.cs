@@ -103,7 +103,7 @@ namespace Game.Loop
                     // Синие точки - заблокированы, захватываются командой Red
                     point.ControllingTeam.Value = TeamType.Blue;
                     point.SetBlocked(true);
-                    point.SetCaptureSpeedMultiplier(1.5f);
+                    point.SetCaptureSpeedMultiplier(1f);
                     Debug.Log($"Точка {point.name} (индекс {i}) - база синей команды, заблокирована");
 
                     if(i == blueStartIndex)

@@ -54,6 +54,7 @@ namespace Game.Enemy.Effects
         public void Init(IEnemy enemy)
         {
             _enemy = enemy;
+            if (_tickCorutine == null)
              _tickCorutine = StartCoroutine(TickCorutine());
         }
 

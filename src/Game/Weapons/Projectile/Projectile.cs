@@ -58,8 +58,8 @@ namespace Game.Weapons.Projectile
             _enemy = enemy;
             gameObject.layer = enemyLayer;
             _ignoreCollider = ignoreCollider;
-            if (_ignoreCollider != null)
-                Physics.IgnoreCollision(_ignoreCollider, GetComponent<Collider>(), true);
+            AddIgnoredCollider(_ignoreCollider);
+            OnInitialize();
 
             if (_useArcTrajectory)
             {
@@ -67,8 +67,6 @@ namespace Game.Weapons.Projectile
                 _initialVelocity = _direction * _moveRate;
                 _flightTime = 0f;
             }
-
-            OnInitialize();
         }
         
         protected virtual void OnInitialize(){}
@@ -80,6 +78,7 @@ namespace Game.Weapons.Projectile
 
         private void OnDisable()
         {
+            ClearAllIgnoredCollisions();
         }
 
         private void ClearAllIgnoredCollisions()
@@ -152,10 +151,10 @@ namespace Game.Weapons.Projectile
             // Комбинируем позиции
             Vector3 newPosition = _initialPosition + new Vector3(horizontalOffset.x, verticalOffset, horizontalOffset.z);
     
-            // Обновляем позицию и направление
-            transform.position = newPosition;
-    
+            // Обновляем направление и позицию
             _direction = (newPosition - transform.position).normalized;
+    
+            transform.position = newPosition;
         }
 
         private void OnCollisionEnter(Collision collision)

@@ -30,7 +30,7 @@ namespace Game.Weapons.Projectile
                     owner = networkEnemy.NetworkObject;
                 }
 
-                var damageData = new DamageData(_damage, owner);
+                var damageData = new DamageData(_damage, _enemy.GetNetworkObject());
                 enemy.ApplyDamage(damageData);
             }
         }

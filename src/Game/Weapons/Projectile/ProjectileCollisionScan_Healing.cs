@@ -33,7 +33,7 @@ namespace Game.Weapons.Projectile
                         Debug.Log("SpawnDamageNumber");
                         GeneralFunc.Instance.SpawnNumber(transform.position, _damage);
                         
-                        if (_enemy.GetCurrentHealth() < _enemy.GetMaxHealth())
+                        if (!InstanceFinder.IsServerStarted && _enemy.GetCurrentHealth() < _enemy.GetMaxHealth())
                         {
                             Debug.Log("AddHealthPlayer");
                             _enemy.AddHealth(_healing);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using FishNet;
 using FishNet.Object;
 using UnityEngine;
@@ -13,13 +14,14 @@ namespace Game.Weapons.Projectile
         {
             base.OnAwake();
 
-            _hitsColliders = new RaycastHit[3];
+            _hitsColliders = new RaycastHit[16];
         }
 
         protected override RaycastHit OnNeedCast(Vector3 position, Ray ray)
         {
             _hitsCount = Physics.RaycastNonAlloc(ray, _hitsColliders, Mathf.Infinity, (LayerMask) GetLayerMask(),
                 QueryTriggerInteraction.Collide);
+            System.Array.Sort(_hitsColliders, 0, _hitsCount, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
 
             if (_hitsCount > 0)
             {

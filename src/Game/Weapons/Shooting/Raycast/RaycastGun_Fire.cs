@@ -60,7 +60,7 @@ namespace Game.Weapons.Shooting.Raycast
             if (_muzzleParticle != null)
             {
                 _muzzleParticle.Stop();
-                _fireAudio.Stop();
+                if (_fireAudio != null) _fireAudio.Stop();
             }
         }
 

@@ -122,7 +122,7 @@ namespace Game.Weapons.Shooting.Raycast
             else if (_healingParticle != null)
             {
                 _healingParticle.Stop();
-                _fireAudio.Stop();
+                if (_fireAudio != null) _fireAudio.Stop();
             }
         }
 
@@ -231,6 +231,8 @@ namespace Game.Weapons.Shooting.Raycast
         [ServerRpc]
         private void Server_UpdateHealingState(bool isActive, Enemy.Enemy target = null)
         {
+            _isHealingActive = isActive;
+            _enemyMember = target;
             RpcUpdateHealingState(isActive, target);
         }
         
@@ -276,7 +278,7 @@ namespace Game.Weapons.Shooting.Raycast
             if (!isActive)
             {
                 Debug.Log("RPC: Исцеление прекращено");
-                _fireAudio.Stop();
+                if (_fireAudio != null) _fireAudio.Stop();
                 _healingParticle.Stop();
             }
             else
