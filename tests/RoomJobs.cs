@@ -180,16 +180,20 @@ namespace Tests
             Boot();
             EnterRoom(hero: "Sniper");
             Bot("Red", 2, Ahead(5f));
+            Enemy mate = Bot("Blue", 0);
             BotFires("Bot1", MyName, 4);
             Assert.True(Shown(Ui.InfoKill));
             Assert.Equal("Bot1", Texts("KillerName").Single());
             Assert.Equal("125", Texts("KillerHealth").Single());
-            Engine.Wait(GeneralFunc.Instance.Const.TimeDelaySpawnPlayer + 0.5f);
+            Do("wait 3.1", "mouse 0 0", "wait 0.1", "mouse 0 0", "wait 0.1", "mouse 0 0", "wait 0.1", "mouse 0 0");
+            Assert.Equal("Bot2", Texts("KillerName").Single());
+            Assert.True(Vector3.Distance(OrbitalCamera.Instance.transform.position, mate.transform.position) < 6f, "the view is back on the teammate");
+            Engine.Wait(GeneralFunc.Instance.Const.TimeDelaySpawnPlayer - 2.9f);
             Assert.False(Shown(Ui.InfoKill));
             Assert.Equal(125, Me.GetCurrentHealth());
             Assert.True(Me.transform.position.z < -20f);
             Do("hold Tab 0.1");
-            Assert.Equal(new[] { "0", "1" }, Texts("Score"));
+            Assert.Equal(new[] { "0", "0", "1" }, Texts("Score"));
         }
 
         [Fact]
@@ -334,6 +338,9 @@ namespace Tests
             Assert.Equal(150, Me.GetCurrentHealth());
             Do("move 0 1 2", "key Comma");
             Assert.False(Shown(Ui.Character));
+            Do("key M", "click RedButton");
+            Assert.Contains(Object.FindObjectOfType<PlayerInfoTabCollector>().GetComponentsInChildren<UnityEngine.UI.Image>(),
+                i => i.sprite != null && i.sprite.name == "MedicPortrait");
         }
 
         [Fact]
@@ -348,6 +355,10 @@ namespace Tests
             Bot("Red", 0, Ahead(5f) + Me.transform.rotation * Vector3.right * 3f);
             Do("aim Bot2", "wait 0.6");
             Assert.Empty(Texts("HoverName"));
+            Do("aim Bot1", "wait 0.6");
+            Assert.Equal("Bot1", Texts("HoverName").Single());
+            Enemy mate = Bodies.Single(e => e.name == "Bot1");
+            Bot("Red", 0, mate.transform.position + (mate.transform.position - Me.transform.position).normalized * 5f);
             Do("aim Bot1", "wait 0.6");
             Assert.Equal("Bot1", Texts("HoverName").Single());
         }

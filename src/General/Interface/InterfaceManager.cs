@@ -111,6 +111,7 @@ namespace General.Interface
             MstTimer.WaitUntil(() => MatchmakingBehaviour.Instance != null,
                 (bool timer) =>
                 {
+                    if (!timer) return;
                     MatchmakingBehaviour.Instance.OnRoomStartedEvent.AddListener(OnRoomStarted);
                     MatchmakingBehaviour.Instance.OnRoomStartFailedEvent.AddListener(OnRoomStartFailed);
                     MatchmakingBehaviour.Instance.OnAccessDeniedEvent.AddListener(OnAccessDenied);
@@ -118,6 +119,7 @@ namespace General.Interface
             MstTimer.WaitUntil(() => MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance != null,
                 (bool timer) =>
                 {
+                    if (!timer) return;
                     MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance.OnConnectedEvent.AddListener(
                         OnConnectedToMaster);
                     MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance.OnFailedConnectEvent.AddListener(
@@ -154,7 +156,7 @@ namespace General.Interface
             }
 
             ClientToMasterConnector ccmc = null;
-            if (ccmc != null)
+            if (MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance != null)
             {
                 ccmc = MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance;
             }

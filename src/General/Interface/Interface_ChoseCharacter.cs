@@ -181,6 +181,7 @@ namespace General.Interface
 
                 MstTimer.WaitUntil(() => GeneralFunc.Instance != null, (bool timer) =>
                 {
+                    if (!timer) return;
                     List<HeroConfig> configs = GeneralFunc.Instance.Hero.Configs;
                 
                     for (int i = 0; i < configs.Count; i++)

@@ -143,6 +143,7 @@ namespace General.Interface
             var health = player.GetComponentInChildren<Game.Enemy.Enemy>().GetCurrentHealth();
 
             Set(name, health);
+            OrbitalCamera.Instance.SetOrbital(true, player.transform);
         }
 
         private List<Transform> LoadCameraPoints()

@@ -78,6 +78,8 @@ namespace General.Interface
                         HidePlayerInfo();
                         _currentHoveredPlayer = null;
                     }
+
+                    if (enemy != null && enemy == _currentHoveredPlayer) break;
                 }
                 
                 System.Array.Clear(_hits, 0, _hits.Length);

@@ -40,6 +40,7 @@ namespace General.Interface
 
         public void SetIndexCharacter(int index)
         {
+            IndexCharacter = index;
             _imageHero.sprite = GeneralFunc.Instance.Hero.Configs[index].IconFullEnable;
         }
 

@@ -52,7 +52,7 @@ namespace General.Interface
             if (GameLoop_Timer.Instance != null)
             {
                 GameLoop_Timer.Instance.OnTimerChangeEvent += UpdateTimer;
-                GameLoop_Timer.Instance.OnMainEndEvent += OnPrepareStart;
+                GameLoop_Timer.Instance.OnPrepareStartEvent += OnPrepareStart;
                 GameLoop_Timer.Instance.OnKingOfTheHillStatsChangeEvent += UpdateKingOfTheHillStats;
             }
             else

@@ -15,6 +15,11 @@ namespace General.Interface
         
         public GameInfoPacket GameInfo { get; private set; }
         
+        private void OnEnable()
+        {
+            if (GameInfo != null) _buttonJoin.onClick.AddListener(OnButtonJoinClick);
+        }
+
         private void OnDisable()
         {
             _buttonJoin.onClick.RemoveAllListeners();
