@@ -264,7 +264,7 @@ namespace Online.Boot
             else if (needWait || haveBeenDead)
             {
                 GameDataManager.Instance.Observer_OnPlayerDeath(conn, true);
-                MstTimer.WaitForSeconds(delay, () => { Spawn(teamType, playerData, conn); });
+                MstTimer.WaitForSeconds(delay, () => { if (conn.IsValid) Spawn(teamType, playerData, conn); });
             }
         }
 

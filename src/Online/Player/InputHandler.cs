@@ -158,9 +158,8 @@ namespace Online.Player
 
         private void Jump()
         {
-            // Returns on mobile, so the SimpleInput jump button counts only when the mobile flag
-            // is off.
-            if (InterfaceManager.Instance?.MobileInput?.Mobile == true)
+            // On mobile only the SimpleInput jump button counts.
+            if (InterfaceManager.Instance?.MobileInput?.Mobile == true && !SimpleInput.GetButtonDown("Jump"))
                 return;
 
             if (Input.GetKeyDown(KeyCode.Space) || SimpleInput.GetButtonDown("Jump"))
@@ -173,7 +172,7 @@ namespace Online.Player
             // CanChange passes on.
             bool hasKeyboardInput = Input.GetAxis("Horizontal") != 0 || Input.GetAxis("Vertical") != 0;
             bool isMobile = SimpleInput.GetAxis("Horizontal") != 0 || SimpleInput.GetAxis("Vertical") != 0;
-            bool isMobileInput = false;
+            bool isMobileInput = InterfaceManager.Instance?.MobileInput?.Mobile == true;
 
             if (hasKeyboardInput || isMobile)
                 _isMoveOrShoot = true;
@@ -198,7 +197,7 @@ namespace Online.Player
 
         private void Reload()
         {
-            if (InterfaceManager.Instance?.MobileInput?.Mobile == true)
+            if (InterfaceManager.Instance?.MobileInput?.Mobile == true && !SimpleInput.GetButtonDown("Reload"))
                 return;
 
             if (Input.GetKeyDown(KeyCode.R) || SimpleInput.GetButtonDown("Reload"))
