@@ -348,7 +348,7 @@ namespace Tests
         {
             Boot();
             EnterRoom();
-            Bot("Blue", 1, Ahead(5f));
+            Enemy mate = Bot("Blue", 1, Ahead(5f));
             Do("aim Bot1", "wait 0.6");
             Assert.Equal("Bot1", Texts("HoverName").Single());
             Assert.Equal("150/150", Texts("HoverHealthText").Single());
@@ -357,7 +357,6 @@ namespace Tests
             Assert.Empty(Texts("HoverName"));
             Do("aim Bot1", "wait 0.6");
             Assert.Equal("Bot1", Texts("HoverName").Single());
-            Enemy mate = Bodies.Single(e => e.name == "Bot1");
             Bot("Red", 0, mate.transform.position + (mate.transform.position - Me.transform.position).normalized * 5f);
             Do("aim Bot1", "wait 0.6");
             Assert.Equal("Bot1", Texts("HoverName").Single());

@@ -23,14 +23,9 @@ namespace Game.Weapons.Projectile
 
             if (InstanceFinder.IsServerStarted)
             {
-                NetworkObject owner = null;
+                NetworkObject owner = _enemy.GetNetworkObject();
 
-                if (enemy is NetworkBehaviour networkEnemy)
-                {
-                    owner = networkEnemy.NetworkObject;
-                }
-
-                var damageData = new DamageData(_damage, _enemy.GetNetworkObject());
+                var damageData = new DamageData(_damage, owner);
                 enemy.ApplyDamage(damageData);
             }
         }
