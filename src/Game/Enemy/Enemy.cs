@@ -46,7 +46,7 @@ namespace Game.Enemy
         [SerializeField]
         public SyncVar<TeamType> CharacterInfo = new SyncVar<TeamType>();
 
-        private TeamType _characterInfoMember = TeamType.None;
+        private TeamType _teamType = TeamType.None;
 
         // CLIENT
 
@@ -130,12 +130,12 @@ namespace Game.Enemy
 
         public void Init(Interface_ChoseCharacter.CharacterInfo characterInfo, IInputHandler inputHandler)
         {
-            _characterInfoMember = characterInfo.TeamType;
-            int maxHealthGradation = InterfaceManager.Instance.Character.Hero.CurrentHeroConfig.MaxHealth;
+            _teamType = characterInfo.TeamType;
+            int maxHealth = InterfaceManager.Instance.Character.Hero.CurrentHeroConfig.MaxHealth;
 
-            ChangeTeam(_characterInfoMember);
+            ChangeTeam(_teamType);
 
-            Server_InitHealth(maxHealthGradation);
+            Server_InitHealth(maxHealth);
 
 
             _inputHandler = inputHandler;
@@ -153,8 +153,8 @@ namespace Game.Enemy
         private bool OnChangeCharacter(bool isMoveOrShoot)
         {
 
-            Debug.Log("OnChangeCharacter: " + _characterInfoMember.ToString());
-            if (_characterInfoMember == TeamType.None)
+            Debug.Log("OnChangeCharacter: " + _teamType.ToString());
+            if (_teamType == TeamType.None)
             {
                 return !isMoveOrShoot;
             }
@@ -170,7 +170,7 @@ namespace Game.Enemy
                 {
                     if (_colliders[i].TryGetComponent(out TriggerPlaceBase triggerPlaceBase))
                     {
-                        if (triggerPlaceBase.TeamType == _characterInfoMember)
+                        if (triggerPlaceBase.TeamType == _teamType)
                         {
                             Array.Clear(_colliders, 0, _colliders.Length);
 
@@ -244,14 +244,14 @@ namespace Game.Enemy
         [Server]
         public void ApplyDamage(DamageData damageData)
         {
-            var isDamageValueExist = damageData.EnemyObject != null;
-            var shooterNetworkObject = gameObject.transform.root.GetComponent<NetworkObject>();
+            var hasShooter = damageData.EnemyObject != null;
+            var victimNetworkObject = gameObject.transform.root.GetComponent<NetworkObject>();
 
-            if (isDamageValueExist)
+            if (hasShooter)
             {
                 if (damageData.NeedApplayShooter == false)
                 {
-                    if (damageData.EnemyObject.Owner == shooterNetworkObject.Owner)
+                    if (damageData.EnemyObject.Owner == victimNetworkObject.Owner)
                     {
                         Debug.Log("Can't apply damage to self");
                         return;
@@ -265,7 +265,7 @@ namespace Game.Enemy
 
             if (newHealth <= 0 && !IsDead.Value)
             {
-                if (isDamageValueExist && isDamageValueExist && shooterNetworkObject.Owner != damageData.EnemyObject.Owner)
+                if (hasShooter && victimNetworkObject.Owner != damageData.EnemyObject.Owner)
                 {
                     GameDataManager.Instance.AddScore(damageData.EnemyObject.Owner);
                 }

@@ -66,7 +66,7 @@ namespace Game.Loop
             SendExistingPlayersToNewPlayer(connection);
         }
 
-        public GamePlayerData ConstainsConnection(NetworkConnection connection)
+        public GamePlayerData GetPlayerData(NetworkConnection connection)
         {
             return _playerData.FirstOrDefault(x => x.Key == connection).Value;
         }

@@ -345,36 +345,36 @@ namespace Game.Loop
             return _capturePointInfos;
         }
 
-        private void UnlockNextPoint(CapturePoint pointWhoCaptured, TeamType capturingTeam)
+        private void UnlockNextPoint(CapturePoint capturedPoint, TeamType capturingTeam)
         {
             // Направление смещения по цепочке для захватившей команды
-            int capturedIndex = capturingTeam == TeamType.Blue ? 1 : -1;
+            int direction = capturingTeam == TeamType.Blue ? 1 : -1;
             
             for (int i = 0; i < _capturePoints.Count; i++)
             {
                 var point = _capturePoints[i];
-                if (pointWhoCaptured == point)
+                if (capturedPoint == point)
                 {
-                    int teamWhoCaptured = i + capturedIndex;
-                    if (teamWhoCaptured < 0 || teamWhoCaptured >= _capturePoints.Count)
+                    int nextIndex = i + direction;
+                    if (nextIndex < 0 || nextIndex >= _capturePoints.Count)
                         continue;
 
-                    _capturePoints[teamWhoCaptured].SetBlocked(false);
+                    _capturePoints[nextIndex].SetBlocked(false);
                 }
             }
         }
 
-        private void BlockPreviousPoint(CapturePoint pointWhoCaptured, TeamType capturingTeam)
+        private void BlockPreviousPoint(CapturePoint capturedPoint, TeamType capturingTeam)
         {
             // Направление смещения по цепочке для захватившей команды
-            int capturedIndex = capturingTeam == TeamType.Blue ? 1 : -1;
+            int direction = capturingTeam == TeamType.Blue ? 1 : -1;
             
             for (int i = 0; i < _capturePoints.Count; i++)
             {
                 var point = _capturePoints[i];
-                if (pointWhoCaptured == point)
+                if (capturedPoint == point)
                 {
-                    int previousIndex = i - capturedIndex;
+                    int previousIndex = i - direction;
                     if (previousIndex < 0 || previousIndex >= _capturePoints.Count)
                         continue;
 

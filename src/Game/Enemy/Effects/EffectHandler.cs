@@ -102,10 +102,10 @@ namespace Game.Enemy.Effects
                 {
                     Debug.Log("Register effect new");
 
-                    if (effect.Main is EffectDamagable owner)
+                    if (effect.Main is EffectDamagable damagableEffect)
                     {
-                        owner.Init(_enemy);
-                        var effectInfo = new EffectInfo(owner, _enemy.GetNetworkObject());
+                        damagableEffect.Init(_enemy);
+                        var effectInfo = new EffectInfo(damagableEffect, _enemy.GetNetworkObject());
                         
                         if (_enemy is Enemy)
                         {

@@ -54,14 +54,14 @@ namespace Game.Weapons.Projectile
             {
                 if (isEnemy)
                 {
-                    NetworkObject owner = null;
+                    NetworkObject target = null;
 
                     if (enemy is NetworkBehaviour networkEnemy)
                     {
-                        owner = networkEnemy.NetworkObject;
+                        target = networkEnemy.NetworkObject;
                     }
 
-                    Debug.Log(owner.name + " " + owner.transform.position.ToString());
+                    Debug.Log(target.name + " " + target.transform.position.ToString());
                     
                     var damageData = new DamageData(_damage, _enemy.GetNetworkObject(), false);
                     enemy.ApplyDamage(damageData);
