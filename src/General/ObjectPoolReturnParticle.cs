@@ -44,9 +44,9 @@ public class ObjectPoolReturnParticle : MonoBehaviour
         // Sound plays only where a client is running.
         if (InstanceFinder.IsClientStarted)
         {
-            bool isNullOne = _audioSource == null;
+            bool hadNoAudioSource = _audioSource == null;
 
-            if (isNullOne)
+            if (hadNoAudioSource)
             {
                 _audioSource = GetComponent<AudioSource>();
             }
@@ -54,7 +54,7 @@ public class ObjectPoolReturnParticle : MonoBehaviour
             // With no InterfaceManager the lifted comparison is false, so no sound plays.
             if (General.Interface.InterfaceManager.Instance?.Setting.SoundVolume > 0)
             {
-                if (!isNullOne)
+                if (!hadNoAudioSource)
                 {
                     _audioSource.volume = _volumeDefault * General.Interface.InterfaceManager.Instance.Setting.SoundVolume;
 

@@ -155,20 +155,20 @@ namespace General.Interface
                 mm.OnAccessDeniedEvent.RemoveListener(OnAccessDenied);
             }
 
-            ClientToMasterConnector ccmc = null;
+            ClientToMasterConnector connector = null;
             if (MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance != null)
             {
-                ccmc = MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance;
+                connector = MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance;
             }
             else
             {
-                ccmc = FindObjectOfType<ClientToMasterConnector>();
+                connector = FindObjectOfType<ClientToMasterConnector>();
             }
 
-            if (ccmc != null)
+            if (connector != null)
             {
-                ccmc.OnConnectedEvent.RemoveListener(OnConnectedToMaster);
-                ccmc.OnFailedConnectEvent.RemoveListener(OnFailedConnect);
+                connector.OnConnectedEvent.RemoveListener(OnConnectedToMaster);
+                connector.OnFailedConnectEvent.RemoveListener(OnFailedConnect);
             }
 
 

@@ -10,7 +10,7 @@ namespace General.Interface
     public class Interface_Load : Interface_Base
     {
         [SerializeField] private Image _loadingSpinner; // Loading spinner (заполняемая круговая)
-        private Tween _rotationSequence;
+        private Tween _spinnerTween;
 
         private void Awake()
         {
@@ -51,7 +51,7 @@ namespace General.Interface
             StopSpinnerAnimation(); // Остановить предыдущую анимацию
 
             // Fills from 0 to 1 over one second and restarts forever (-1) until killed.
-            _rotationSequence = _loadingSpinner
+            _spinnerTween = _loadingSpinner
                 .DOFillAmount(1f, 1f)
                 .From(0f)
                 .SetLoops(-1)
@@ -61,10 +61,10 @@ namespace General.Interface
         // Остановка анимации спиннера
         private void StopSpinnerAnimation()
         {
-            if (_rotationSequence != null)
+            if (_spinnerTween != null)
             {
-                _rotationSequence.Kill();
-                _rotationSequence = null;
+                _spinnerTween.Kill();
+                _spinnerTween = null;
             }
 
             if (_loadingSpinner != null)

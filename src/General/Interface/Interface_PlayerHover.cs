@@ -33,7 +33,7 @@ namespace General.Interface
 
             if (!_isVisible)
             {
-                ShowWithDelay();
+                ShowPanel();
             }
         }
 
@@ -41,11 +41,11 @@ namespace General.Interface
         {
             if (_isVisible)
             {
-                HideWithDelay();
+                HidePanel();
             }
         }
 
-        private void ShowWithDelay()
+        private void ShowPanel()
         {
             if (_panel != null)
             {
@@ -55,7 +55,7 @@ namespace General.Interface
             _isVisible = true;
         }
 
-        private void HideWithDelay()
+        private void HidePanel()
         {
             if (_panel != null)
             {

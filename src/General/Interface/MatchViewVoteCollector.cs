@@ -101,14 +101,14 @@ namespace General.Interface
             }
         }
 
-        public void Spawn(MatchType currentMatchType, GameLoopManager.MapList[] matchTypes)
+        public void Spawn(MatchType currentMatchType, GameLoopManager.MapList[] maps)
         {
             Despawn(); // Очищаем перед спавном
             SetButtonsInteractable(true); // Даем возможность голосовать снова
             _hasVoted = false;
             
             // Берем только первые 3 карты
-            GameLoopManager.MapList[] limitedMaps = matchTypes
+            GameLoopManager.MapList[] limitedMaps = maps
                 .Where(map => map.MatchTypeInfo == currentMatchType)
                 .Take(MAX_MAP_TO_VOTE)
                 .ToArray();

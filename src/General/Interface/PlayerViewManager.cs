@@ -87,26 +87,26 @@ namespace General.Interface
         
         public void OnPlayerTeamChanged(FishNet.Connection.NetworkConnection connection)
         {
-            List<PlayerViewCollector> list = new List<PlayerViewCollector>();
-            List<PlayerViewCollector> list2 = new List<PlayerViewCollector>();
+            List<PlayerViewCollector> myTeamCopy = new List<PlayerViewCollector>();
+            List<PlayerViewCollector> enemyTeamCopy = new List<PlayerViewCollector>();
     
-            PlayerViewCollector playerViewManager = null;
+            PlayerViewCollector playerToMove = null;
 
             for (int i = 0; i < _playerMyTeam.Count; i++)
             {
                 if (_playerMyTeam[i].Connection != connection)
                 {
-                    list.Add(_playerMyTeam[i]);
+                    myTeamCopy.Add(_playerMyTeam[i]);
                 }
                 else
                 {
-                    playerViewManager = _playerMyTeam[i];
+                    playerToMove = _playerMyTeam[i];
                 }
             }
 
             for (int i = 0; i < _playerEnemyTeam.Count; i++)
             {
-                list2.Add(_playerEnemyTeam[i]);
+                enemyTeamCopy.Add(_playerEnemyTeam[i]);
             }
 
 
@@ -115,30 +115,30 @@ namespace General.Interface
             
             TeamType teamType = InterfaceManager.Instance.Character.Info.TeamType;
             
-            for (int i = 0; i < list2.Count; i++)
+            for (int i = 0; i < enemyTeamCopy.Count; i++)
             {
-                PlayerViewCollector item = list2[i];
+                PlayerViewCollector item = enemyTeamCopy[i];
                 _playerMyTeam.Add(item);
                 
                 item.transform.SetParent(_parentSetMyTeam);
                 item.Set(item.Connection, item.IndexCharacter, item.TeamType);
             }
             
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < myTeamCopy.Count; i++)
             {
-                PlayerViewCollector item = list[i];
+                PlayerViewCollector item = myTeamCopy[i];
                 _playerEnemyTeam.Add(item);
                 
                 item.transform.SetParent(_parentSetEnemyTeam);
                 item.Set(item.Connection, item.IndexCharacter, item.TeamType);
             }
             
-            if (playerViewManager != null)
+            if (playerToMove != null)
             {
-                _playerMyTeam.Add(playerViewManager);
+                _playerMyTeam.Add(playerToMove);
                 
-                playerViewManager.transform.SetParent(_parentSetMyTeam);
-                playerViewManager.Set(playerViewManager.Connection, playerViewManager.IndexCharacter, InterfaceManager.Instance.Character.Info.TeamType);
+                playerToMove.transform.SetParent(_parentSetMyTeam);
+                playerToMove.Set(playerToMove.Connection, playerToMove.IndexCharacter, InterfaceManager.Instance.Character.Info.TeamType);
             }
         }
         
@@ -174,21 +174,21 @@ namespace General.Interface
                 return;
             
             TeamType teamType = InterfaceManager.Instance.Character.Info.TeamType;
-            bool MyTeam = teamNewPlayer == teamType && teamNewPlayer != TeamType.None;
+            bool isMyTeam = teamNewPlayer == teamType && teamNewPlayer != TeamType.None;
             
             GameObject go = Instantiate(_prefab);
-            PlayerViewCollector goComponent = go.GetComponent<PlayerViewCollector>();
-            goComponent.Set(connection, indexCharacter, teamNewPlayer);
+            PlayerViewCollector playerView = go.GetComponent<PlayerViewCollector>();
+            playerView.Set(connection, indexCharacter, teamNewPlayer);
             
-            if ( MyTeam)
+            if ( isMyTeam)
             {
                 go.transform.SetParent(_parentSetMyTeam);
-                _playerMyTeam.Add(goComponent);
+                _playerMyTeam.Add(playerView);
             }
             else
             {
                 go.transform.SetParent(_parentSetEnemyTeam);
-                _playerEnemyTeam.Add(goComponent);
+                _playerEnemyTeam.Add(playerView);
             }
         }
         
@@ -223,21 +223,21 @@ namespace General.Interface
 
         public void ChangeIndexCharacter(FishNet.Connection.NetworkConnection connection, int index)
         {
-            PlayerViewCollector playerViewManager = null;
-            playerViewManager = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
-            if (playerViewManager != null)
+            PlayerViewCollector playerView = null;
+            playerView = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
+            if (playerView != null)
             {
-                playerViewManager.SetIndexCharacter(index);
+                playerView.SetIndexCharacter(index);
             }
         }
         
         public void ChangeColorPreview(FishNet.Connection.NetworkConnection connection, Color color)
         {
-            var playerViewManager = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
+            var playerView = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
     
-            if (playerViewManager != null)
+            if (playerView != null)
             {
-                playerViewManager.ChangeColorPreview(color);
+                playerView.ChangeColorPreview(color);
             }
             else
             {

@@ -202,10 +202,10 @@ namespace Online.Boot
                 if (en != null)
                 {
                     string nick = "-1-";
-                    var nickName = enemyObject.transform.GetComponentInChildren<NicknameView>();
-                    if (nickName != null)
+                    var nicknameView = enemyObject.transform.GetComponentInChildren<NicknameView>();
+                    if (nicknameView != null)
                     {
-                        nick = nickName.Nickname.Value;
+                        nick = nicknameView.Nickname.Value;
                     }
                     InterfaceManager.Instance.InfoKill.Set(nick, en.GetCurrentHealth());
                     if (CameraScene != null)
@@ -286,7 +286,7 @@ namespace Online.Boot
 
             if (playerData != null)
             {
-                var data = GameDataManager.Instance.ConstainsConnection(conn);
+                var data = GameDataManager.Instance.GetPlayerData(conn);
                 if (data == null)
                 {
                     GameDataManager.Instance.AddPlayerData(conn, playerData, teamType);
