@@ -58,7 +58,7 @@ namespace General
             DamageNumber prefab = Const.DamageNumberPrefab;
 
             // Spawn uses the prefab as a template and shows the integer at the world position.
-            DamageNumber dmgNumber = prefab.Spawn(position, number);
+            prefab.Spawn(position, number);
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace General
 
             DamageNumber prefab = Const.HealthNumberPrefab;
 
-            DamageNumber dmgNumber = prefab.Spawn(position, number);
+            prefab.Spawn(position, number);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace Game.Enemy
         private void ChangeLayer(int layer)
         {
             Transform[] trans = GetComponentsInChildren<Transform>();
-            gameObject.transform.gameObject.layer = layer;
+            gameObject.layer = layer;
 
             foreach (Transform t in trans)
             {

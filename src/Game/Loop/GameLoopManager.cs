@@ -231,8 +231,7 @@ namespace Game.Loop
 
         public MapList GetCurrentMap()
         {
-            MapList currentMap = Array.Find(_mapList, m => m.Type == _mapType.Value && m.MatchTypeInfo == _matchType.Value);
-            return currentMap != null ? currentMap : null;
+            return Array.Find(_mapList, m => m.Type == _mapType.Value && m.MatchTypeInfo == _matchType.Value);
         }
 
         public Vector3 GetSpawnPoint(TeamType teamType)

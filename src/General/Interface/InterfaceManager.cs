@@ -179,7 +179,7 @@ namespace General.Interface
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
-            if ((scene.name == "Client"))
+            if (scene.name == "Client")
             {
                 OnClientSceneLoadedEvent?.Invoke();
                 PlayerView.Unsubscribe();
@@ -250,8 +250,7 @@ namespace General.Interface
         {
             Load.Disable();
             Lobby.Disable();
-            GameLoopManager lm = GameLoopManager.Instance;
-            if (lm != null)
+            if (GameLoopManager.Instance != null)
             {
                 ChoseTeam.Enable();
                 Character.Disable();

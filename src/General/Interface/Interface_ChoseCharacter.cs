@@ -127,8 +127,7 @@ namespace General.Interface
 
         public GamePlayerData GeneratePlayerData()
         {
-            GamePlayerData _data = new GamePlayerData(InterfaceManager.Instance.Setting.GetNickname(), Hero.CurrentHeroIndex, YG.YG2.saves.PlayerLevel);
-            return _data;
+            return new GamePlayerData(InterfaceManager.Instance.Setting.GetNickname(), Hero.CurrentHeroIndex, YG.YG2.saves.PlayerLevel);
         }
 
         [Serializable]

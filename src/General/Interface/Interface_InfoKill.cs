@@ -151,8 +151,7 @@ namespace General.Interface
             var mapInfo = GameLoopManager.Instance.GetCurrentMap();
             if (mapInfo != null && mapInfo.Location != null)
             {
-                var cameraPoints = mapInfo.Location.CameraPoints;
-                return cameraPoints.ToList();
+                return mapInfo.Location.CameraPoints.ToList();
             }
 
             return new List<Transform>();

@@ -96,7 +96,7 @@ namespace General.Interface
         [Serializable]
         public class Interface_Health
         {
-            [SerializeField] private global::UnityEngine.UI.Text _text;
+            [SerializeField] private Text _text;
             [SerializeField] private Image _image;
             [SerializeField] private Text _textAddableHealth;
             
@@ -138,7 +138,6 @@ namespace General.Interface
 
             public void EffectAddHealth(int newHealth, int currentHealth)
             {
-                float timeHide;
                 int health = newHealth - currentHealth;
 
                 if (health <= 0) return;
@@ -147,7 +146,7 @@ namespace General.Interface
                     _textAddableHealth.color = _colorAddableHealth;
                     
                     float timeShow = 0.75f;
-                     timeHide = 0.5f;
+                    float timeHide = 0.5f;
 
                     _textAddableHealth.DOFade(1f, timeShow).From(0)
                         .OnComplete(() => {
@@ -159,13 +158,13 @@ namespace General.Interface
         [Serializable]
         public class Interface_Ammo
         {
-            [SerializeField] private UnityEngine.UI.Text _text;
+            [SerializeField] private Text _text;
             [SerializeField] private GameObject _objectAmmo;
             [SerializeField] private Image _imageAmmoPanel;
             [SerializeField] private Sprite _spriteBlue;
             [SerializeField] private Sprite _spriteRed;
             
-            public UnityEngine.UI.Text Text => _text;
+            public Text Text => _text;
             
             public void Set(int ammo, int maxAmmo)
             {

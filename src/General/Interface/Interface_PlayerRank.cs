@@ -200,7 +200,7 @@ namespace General.Interface
             }
 
             // Обновляем прогрессбар с анимацией для всех элементов
-            float targetProgress = requiredXP > 0 ? (float)currentLevelProgress / (float)requiredXP : 0f;
+            float targetProgress = requiredXP > 0 ? (float)currentLevelProgress / requiredXP : 0f;
             for (int i = 0; i < _progressBar.Length; i++)
             {
                 if (_progressBar[i] != null)

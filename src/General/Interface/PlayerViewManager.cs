@@ -223,8 +223,7 @@ namespace General.Interface
 
         public void ChangeIndexCharacter(FishNet.Connection.NetworkConnection connection, int index)
         {
-            PlayerViewCollector playerView = null;
-            playerView = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
+            PlayerViewCollector playerView = _playerMyTeam.FirstOrDefault(x => x.Connection == connection);
             if (playerView != null)
             {
                 playerView.SetIndexCharacter(index);
@@ -407,8 +406,8 @@ namespace General.Interface
                 
                 _sliderCapture.gameObject.SetActive(false);
                 
-                _textCountPlayerBlue.text = (0).ToString();
-                _textCountPlayerYellow.text = (0).ToString();
+                _textCountPlayerBlue.text = "0";
+                _textCountPlayerYellow.text = "0";
                 _sliderCapture.value = 0;
             }
             
@@ -417,7 +416,7 @@ namespace General.Interface
                 if (data.IsCapturing)
                 {
                     _sliderCapture.gameObject.SetActive(true);
-                    _sliderCapture.value = (float)data.CaptureProgress / data.MaxTimeToCapture;
+                    _sliderCapture.value = data.CaptureProgress / data.MaxTimeToCapture;
                 }
                 else
                 {
@@ -425,8 +424,8 @@ namespace General.Interface
                 }
                 
                 _canvasGroupTextPlayers.alpha = 1;
-                _textCountPlayerBlue.text = (data.PlayersInTriggerBlue).ToString();
-                _textCountPlayerYellow.text = (data.PlayersInTriggerYellow).ToString();
+                _textCountPlayerBlue.text = data.PlayersInTriggerBlue.ToString();
+                _textCountPlayerYellow.text = data.PlayersInTriggerYellow.ToString();
             }
         }
         

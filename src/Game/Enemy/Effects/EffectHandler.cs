@@ -105,7 +105,6 @@ namespace Game.Enemy.Effects
                     if (effect.Main is EffectDamagable damagableEffect)
                     {
                         damagableEffect.Init(_enemy);
-                        var effectInfo = new EffectInfo(damagableEffect, _enemy.GetNetworkObject());
                         
                         if (_enemy is Enemy)
                         {

@@ -32,7 +32,7 @@ namespace Game.Weapons.Projectile
 
         private void PerfomeExplosion()
         {
-            if (_overlapSettings.TryFind(out _enemies, (LayerMask) (-1)))
+            if (_overlapSettings.TryFind(out _enemies, -1))
             {
                 for (int i = 0; i < _enemies.Count; i++)
                 {
@@ -132,8 +132,7 @@ namespace Game.Weapons.Projectile
             float normalizedDistance = distance / _maxExplosionRadius;
             float damageMultiplier = Mathf.Lerp(1.0f, _minDamageMultiplier, normalizedDistance);
 
-            int finalDamage = Mathf.RoundToInt(_damage * damageMultiplier);
-            return finalDamage;
+            return Mathf.RoundToInt(_damage * damageMultiplier);
         }
 
         // Визуализация радиуса взрыва в редакторе

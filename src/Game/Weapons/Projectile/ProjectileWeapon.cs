@@ -48,7 +48,7 @@ namespace Game.Weapons.Projectile
         protected virtual RaycastHit OnNeedCast(Vector3 position, Ray ray)
         {
             if (Physics.Raycast(ray, out var hit, Mathf.Infinity,
-                    (LayerMask) GetLayerMask(), QueryTriggerInteraction.Collide))
+                    GetLayerMask(), QueryTriggerInteraction.Collide))
             {
                 return hit;
             }
@@ -58,7 +58,7 @@ namespace Game.Weapons.Projectile
 
         protected virtual LayerMask GetLayerMask()
         {
-            return ~(1 << (_characterInfo.Value.TeamType == TeamType.Blue ? (byte) 12 : (byte) 13));
+            return ~(1 << (_characterInfo.Value.TeamType == TeamType.Blue ? 12 : 13));
         }
 
         [ServerRpc]

@@ -19,7 +19,7 @@ namespace Game.Weapons.Projectile
 
         protected override RaycastHit OnNeedCast(Vector3 position, Ray ray)
         {
-            _hitsCount = Physics.RaycastNonAlloc(ray, _hitsColliders, Mathf.Infinity, (LayerMask) GetLayerMask(),
+            _hitsCount = Physics.RaycastNonAlloc(ray, _hitsColliders, Mathf.Infinity, GetLayerMask(),
                 QueryTriggerInteraction.Collide);
             System.Array.Sort(_hitsColliders, 0, _hitsCount, Comparer<RaycastHit>.Create((a, b) => a.distance.CompareTo(b.distance)));
 
