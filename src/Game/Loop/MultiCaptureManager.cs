@@ -25,7 +25,7 @@ namespace Game.Loop
         [field: SerializeField, AllowMutableSyncType] public SyncVar<int> _blueScore = new();
         [field: SerializeField, AllowMutableSyncType] public SyncVar<int> _yellowScore = new();
 
-        // Добавляем переменные для отслеживания захвата точек
+        // Команда, последней захватившая каждую точку
         private Dictionary<CapturePoint, TeamType> _lastControllingTeams = new Dictionary<CapturePoint, TeamType>();
 
         #region MODE SETUP

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using YG;
 using General.Data;
-using Game.Loop; // added reference for GameDataManager
+using Game.Loop;
 
 namespace General.Interface
 {

@@ -45,12 +45,6 @@ namespace General.Interface
         [Server]
         public void Show()
         {
-            if (GetIsNetworked() && !IsServerInitialized)
-            {
-                base.NetworkManager.LogWarning($"Cannot complete action because server is not active. This may also occur if the object is not yet initialized, has deinitialized, or if it does not contain a NetworkObject component.");
-                return;
-            }
-
             Observer_ShowVoteMap(true);
             Handle_ShowVoteMap(true);
             
@@ -63,12 +57,6 @@ namespace General.Interface
         [Server]
         public void Hide()
         {
-            if (GetIsNetworked() && !IsServerInitialized)
-            {
-                base.NetworkManager.LogWarning($"Cannot complete action because server is not active. This may also occur if the object is not yet initialized, has deinitialized, or if it does not contain a NetworkObject component.");
-                return;
-            }
-
             MapVoteState.Value = false;
             
             Observer_ShowVoteMap(false);

@@ -6,7 +6,7 @@ using FishNet;
 
 namespace General.Interface
 {
-    // Новый класс для обнаружения игроков под прицелом
+    // Обнаруживает союзников под прицелом
     public class PlayerHoverDetector : NetworkBehaviour
     {
         [SerializeField] private Enemy _enemy;
