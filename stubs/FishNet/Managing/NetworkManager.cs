@@ -13,8 +13,6 @@ namespace FishNet.Managing
         public ServerManager ServerManager => NetSim.Server;
         public ClientManager ClientManager => NetSim.Client;
         public SceneManager SceneManager => NetSim.Scenes;
-
-        public void LogWarning(string value) => Debug.LogWarning(value);
     }
 
     public static class NetworkManagerExtensions

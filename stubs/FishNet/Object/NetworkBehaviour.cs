@@ -1,7 +1,6 @@
 // Stand-in for FishNet's NetworkBehaviour, for the game's code only.
 using System;
 using FishNet.Connection;
-using FishNet.Managing;
 using FishNet.Managing.Timing;
 using Stubs;
 using UnityEngine;
@@ -27,7 +26,6 @@ namespace FishNet.Object
             }
         }
 
-        public NetworkManager NetworkManager => InstanceFinder.NetworkManager;
         public TimeManager TimeManager => NetSim.Time;
 
         public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
@@ -39,8 +37,6 @@ namespace FishNet.Object
             ? Owner == NetSim.Sender
             : NetSim.Client.Connection.IsValid && Owner == NetSim.Client.Connection;
         public NetworkConnection Owner => NetworkObject != null ? NetworkObject.Owner : NetSim.Empty;
-
-        public bool GetIsNetworked() => NetworkObject != null;
 
         public virtual void Awake()
         {
