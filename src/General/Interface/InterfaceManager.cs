@@ -109,17 +109,17 @@ namespace General.Interface
 
 
             MstTimer.WaitUntil(() => MatchmakingBehaviour.Instance != null,
-                (bool timer) =>
+                (bool isSuccessful) =>
                 {
-                    if (!timer) return;
+                    if (!isSuccessful) return;
                     MatchmakingBehaviour.Instance.OnRoomStartedEvent.AddListener(OnRoomStarted);
                     MatchmakingBehaviour.Instance.OnRoomStartFailedEvent.AddListener(OnRoomStartFailed);
                     MatchmakingBehaviour.Instance.OnAccessDeniedEvent.AddListener(OnAccessDenied);
                 }, 4f);
             MstTimer.WaitUntil(() => MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance != null,
-                (bool timer) =>
+                (bool isSuccessful) =>
                 {
-                    if (!timer) return;
+                    if (!isSuccessful) return;
                     MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance.OnConnectedEvent.AddListener(
                         OnConnectedToMaster);
                     MasterServerToolkit.Utils.SingletonBehaviour<ClientToMasterConnector>.Instance.OnFailedConnectEvent.AddListener(

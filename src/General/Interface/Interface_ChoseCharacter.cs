@@ -178,9 +178,9 @@ namespace General.Interface
                     return;
                 }
 
-                MstTimer.WaitUntil(() => GeneralFunc.Instance != null, (bool timer) =>
+                MstTimer.WaitUntil(() => GeneralFunc.Instance != null, (bool isSuccessful) =>
                 {
-                    if (!timer) return;
+                    if (!isSuccessful) return;
                     List<HeroConfig> configs = GeneralFunc.Instance.Hero.Configs;
                 
                     for (int i = 0; i < configs.Count; i++)

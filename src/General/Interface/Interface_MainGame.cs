@@ -138,11 +138,11 @@ namespace General.Interface
 
             public void EffectAddHealth(int newHealth, int currentHealth)
             {
-                int health = newHealth - currentHealth;
+                int addableHealth = newHealth - currentHealth;
 
-                if (health <= 0) return;
+                if (addableHealth <= 0) return;
 
-                    _textAddableHealth.text = "+" + health;
+                    _textAddableHealth.text = "+" + addableHealth;
                     _textAddableHealth.color = _colorAddableHealth;
                     
                     float timeShow = 0.75f;

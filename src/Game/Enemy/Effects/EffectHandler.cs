@@ -118,15 +118,15 @@ namespace Game.Enemy.Effects
             }
         }
 
-        private void ReleaseAllEffectsOfType(EffectInfo effectType)
+        private void ReleaseAllEffectsOfType(EffectInfo effect)
         {
-            Debug.LogWarning("ReleaseOnce: " + effectType.ToString());
+            Debug.LogWarning("ReleaseOnce: " + effect.ToString());
 
             // Walks backwards so RemoveAt does not shift entries that have not been visited yet.
             for (int i = EffectsList.Count - 1; i >= 0; i--)
             {
                 var currentEffect = EffectsList[i];
-                if (currentEffect.Main != null && currentEffect.Main.Type == effectType.Main.Type)
+                if (currentEffect.Main != null && currentEffect.Main.Type == effect.Main.Type)
                 {
                     currentEffect.Main.OnEndEvent -= (effectParam) => OnEffectEnd(currentEffect);
                     EffectsList.RemoveAt(i);
