@@ -171,10 +171,10 @@ namespace Online.Player
             // Nonzero input on any axis from either source marks the player as having moved, which
             // CanChange passes on.
             bool hasKeyboardInput = Input.GetAxis("Horizontal") != 0 || Input.GetAxis("Vertical") != 0;
-            bool hasMobileInput = SimpleInput.GetAxis("Horizontal") != 0 || SimpleInput.GetAxis("Vertical") != 0;
+            bool hasJoystickInput = SimpleInput.GetAxis("Horizontal") != 0 || SimpleInput.GetAxis("Vertical") != 0;
             bool isMobileInput = InterfaceManager.Instance?.MobileInput?.Mobile == true;
 
-            if (hasKeyboardInput || hasMobileInput)
+            if (hasKeyboardInput || hasJoystickInput)
                 _isMoveOrShoot = true;
 
             var moveInput = Vector2.zero;
