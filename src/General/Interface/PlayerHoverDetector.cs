@@ -6,7 +6,7 @@ using FishNet;
 
 namespace General.Interface
 {
-    // Обнаруживает союзников под прицелом
+    // Обнаруживает игроков под прицелом
     public class PlayerHoverDetector : NetworkBehaviour
     {
         [SerializeField] private Enemy _enemy;
